@@ -33,6 +33,7 @@ namespace BeltaRex
 		private readonly bool mForLookupTable;
 		private ItemDescription[] mItems;
 		private LookupTable mLookupTable;
+		private TagLookupTable mTagLookupTable;
 		private static int mnLastSel;
 
 		private System.ComponentModel.IContainer components;
@@ -47,7 +48,12 @@ namespace BeltaRex
 		private System.Windows.Forms.Button button_Cancel;
 		private System.Windows.Forms.Button button_Help;
 
-        public AddPropForm(LookupTable lookupTable)
+        public AddPropForm(LookupTable lookupTable) : this(lookupTable, null)
+        {
+        }
+
+        // A tag lookup table is listed and added to by the same code, through TagAddPropForm.
+        protected AddPropForm(LookupTable lookupTable, TagLookupTable tagLookupTable)
         {
             //
             // Required for Windows Form Designer support
@@ -58,6 +64,7 @@ namespace BeltaRex
             InitLanguageString();
 
             mLookupTable = lookupTable;
+            mTagLookupTable = tagLookupTable;
             mForLookupTable = true;
             // mnLastSel is static, so the last choice lasts only while the process runs and is not
             // stored in the registry. Checking this button raises CheckedChanged, which already
@@ -94,6 +101,11 @@ namespace BeltaRex
 			get { return mColumns; }
 		}
 
+		private ObjectId LookupActionId
+		{
+			get { return mTagLookupTable != null ? mTagLookupTable.LookupActionId : mLookupTable.LookupActionId; }
+		}
+
 		private void RefreshParameterList()
 		{
 			if (mForLookupTable)
@@ -108,9 +120,9 @@ namespace BeltaRex
 			Type paramType = typeof(BlockLookupParameter);
 			BlockLookupAction action = null;
 
-			using(Transaction trans = mLookupTable.LookupActionId.Database.TransactionManager.StartTransaction())
+			using(Transaction trans = LookupActionId.Database.TransactionManager.StartTransaction())
 			{
-				action = trans.GetObject(mLookupTable.LookupActionId, OpenMode.ForRead) as BlockLookupAction;
+				action = trans.GetObject(LookupActionId, OpenMode.ForRead) as BlockLookupAction;
 				EvalGraph evalGraph = trans.GetObject(action.OwnerId, OpenMode.ForRead) as EvalGraph;
 
 				Array nodeIds = evalGraph.GetAllNodes();
@@ -140,10 +152,10 @@ namespace BeltaRex
 									continue;
                                 using (DBObject obj2 = evalGraph.GetNode(nodeId2, OpenMode.ForRead, trans))
 								{
-									if(obj2.Id == mLookupTable.LookupActionId)
+									if(obj2.Id == LookupActionId)
 										continue;
 									BlockLookupAction action2 = obj2 as BlockLookupAction;
-									if(action2 ==null || obj2.Id == mLookupTable.LookupActionId)
+									if(action2 ==null || obj2.Id == LookupActionId)
 										continue;
 									Array data = null;
 									LookupColumnDescriptorCollection columns = null;
@@ -169,7 +181,7 @@ namespace BeltaRex
 							string sPropName = block.GetPropertyConnectionName(propDesc.PropertyName);
 							// A property that is already a column of this table, or that has no
 							// connection name, is not listed again.
-							if(mLookupTable.ContainsColumn(nodeId, sPropName))
+							if(mTagLookupTable != null ? mTagLookupTable.ContainsColumn(nodeId, sPropName) : mLookupTable.ContainsColumn(nodeId, sPropName))
 								continue;
 							if(sPropName == "")
 								continue;
@@ -243,15 +255,17 @@ namespace BeltaRex
 				{
 					// Save columns.
 					bool bLookupProp = radioButton_LookupProp.Checked;
-					mColumns = new LookupColumnCollection();
+					mColumns = mTagLookupTable != null ? new TagLookupColumnCollection() : new LookupColumnCollection();
 					foreach(ListViewItem listItem in listView_Param.SelectedItems)
 					{
 						ItemDescription itemDesc = (ItemDescription)listItem.Tag;
-						LookupColumn column = new LookupColumn(
+						LookupColumn column = mTagLookupTable != null ?
+							new TagLookupColumn(itemDesc.mNodeId, itemDesc.mPropDesc, bLookupProp, LookupActionId) :
+							new LookupColumn(
 							itemDesc.mNodeId,
 							itemDesc.mPropDesc,
 							bLookupProp,
-							mLookupTable.LookupActionId
+							LookupActionId
 							);
 						mColumns.Add(column);
 					}

@@ -232,7 +232,7 @@ namespace BeltaRex
         {
             ValidationError error;
             Validate(false, out error);
-            if (error == ValidationError.NoErrors)
+            if (error == ValidationError.Success)
             {
                 MessageBox.Show(Properties.BeltaRex.AuditNoErrorsFound,
                                         HostApplicationServices.Current.Product);
@@ -412,7 +412,7 @@ namespace BeltaRex
 
             bool bOk = true;
             // When there are no errors, no message box is shown at all.
-            if (error == ValidationError.NoErrors)
+            if (error == ValidationError.Success)
                 return bOk;
 
             bOk = false;

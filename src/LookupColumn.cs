@@ -38,8 +38,13 @@ namespace BeltaRex
 		// This constructor is for creating lookup table columns from a set of action mappings that
 		// are not part of a lookup action.  This is used by the group action's lookup table.
 		internal LookupColumn (uint connectableId, BlockParameterPropertyDescriptor propDesc,bool bOutput,ObjectId lookupActionId)
+			: this(new LookupColumnDescriptor(), connectableId, propDesc, bOutput, lookupActionId)
 		{
-			LookupColumnDescriptor cd = new LookupColumnDescriptor();
+		}
+
+		// Fills the descriptor handed in, so that a tag lookup table's column gets its own kind.
+		protected LookupColumn (LookupColumnDescriptor cd, uint connectableId, BlockParameterPropertyDescriptor propDesc,bool bOutput,ObjectId lookupActionId)
+		{
 			cd.ConnectableId = connectableId;
 			cd.ConnectionName = propDesc.ConnectionName;
 			cd.PropertyType = propDesc.PropertyType;
@@ -413,7 +418,7 @@ namespace BeltaRex
 		/// <include file='cspud_doc.xml' path='blockspud/membertypes[@category="9"]/membertype[@membertype="class"]/class[@class="LookupColumn"]/property[position="6"]/doc/*' />
 		public bool HasConstraint
 		{
-			get { return (mConstraint.ConstraintType != ConstraintType.None); }
+			get { return (mConstraint.ConstraintType != Constraint.Type.None); }
 		}
 
 		/// <include file='cspud_doc.xml' path='blockspud/membertypes[@category="9"]/membertype[@membertype="class"]/class[@class="LookupColumn"]/property[position="7"]/doc/*' />

@@ -1577,8 +1577,11 @@ namespace BeltaRex
 				}
 			}
 
-			if(bNewTableStyle)
-				TableStyles.Add(theTableStyle);
+			// A table style binds its columns when it is added, so one in use is added again
+			// to bind the new columns.
+			if(!bNewTableStyle)
+				TableStyles.Remove(theTableStyle);
+			TableStyles.Add(theTableStyle);
 
 			SetInvertibleRowHeight();
         }

@@ -96,4 +96,43 @@ namespace BeltaRex
         public static string RowType = "__RowType";
         public static string RowWeight = "__RowWeight";
     }
+
+    /// <summary>
+    /// Kind of a lookup table row, stored in the int column __RowType.
+    /// </summary>
+    internal enum RowType
+    {
+        Data,
+        New,
+        DefaultNew,
+        Unmatched,
+        Invertible,
+    }
+
+    /// <summary>
+    /// Fixed __RowWeight values of the special rows; data and new rows are numbered from 1, so
+    /// sorting by weight keeps the entry, unmatched and invertible rows last, in that order.
+    /// </summary>
+    internal class RowWeight
+    {
+        public const int DefaultNew = int.MaxValue - 2;
+        public const int Unmatched = int.MaxValue - 1;
+        public const int Invertible = int.MaxValue;
+    }
+
+    internal enum ColumnType
+    {
+        Private,
+        Lookup,
+        Invalid,
+    }
+
+    internal enum ValidationError
+    {
+        Success,
+        NoLookupParameter,
+        NullsInInputOrOutput,
+        InvalidValueInInput,
+        DuplicateRowsInInput,
+    }
 }

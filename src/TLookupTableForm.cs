@@ -213,7 +213,7 @@ namespace BeltaRex
 			// With false, errors are reported with an OK button only and the return value is not
 			// used; only a clean audit shows a message here.
 			Validate(false, out error);  // first param tells us to not close the dialog
-			if (error == ValidationError.NoError) MessageBox.Show(Properties.BeltaRex.AuditNoErrorsFound, HostApplicationServices.Current.Product);
+			if (error == ValidationError.Success) MessageBox.Show(Properties.BeltaRex.AuditNoErrorsFound, HostApplicationServices.Current.Product);
 		}
 
 		private void TLookupTableForm_FormClosing(object sender, FormClosingEventArgs e)
@@ -410,7 +410,7 @@ namespace BeltaRex
 	
 			bool bReturn = true;
 			
-			if (error == ValidationError.NoError)
+			if (error == ValidationError.Success)
 			{
 				return bReturn;
 			}

@@ -1670,10 +1670,13 @@ namespace BeltaRex
                     }
                 }
             }
-            if (bHadRows)
+            // A table style binds its columns when it is added, so one in use is added again to
+            // bind the new columns.
+            if (!bHadRows)
             {
-                this.TableStyles.Add(ts);
+                this.TableStyles.Remove(ts);
             }
+            this.TableStyles.Add(ts);
             this.SetInvertibleRowHeight();
         }
 
