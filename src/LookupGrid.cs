@@ -71,6 +71,8 @@ namespace BeltaRex
         public LookupGrid()
         {
             InitializeComponent();
+            // Rows are sorted through the column menu only, as the table style says.
+            AllowSorting                    = false;
 
             HorizScrollBar.VisibleChanged   += new System.EventHandler(HorizScrollBar_VisibleChanged);
             Layout                          += new System.Windows.Forms.LayoutEventHandler(LookupGrid_Layout);

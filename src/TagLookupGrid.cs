@@ -69,6 +69,8 @@ namespace BeltaRex
         {
             // This call is required by the Windows.Forms Designer.
             this.InitializeComponent();
+            // Rows are sorted through the column menu only, as the table style says.
+            this.AllowSorting = false;
 
             this.HorizScrollBar.VisibleChanged += new EventHandler(HorizScrollBar_VisibleChanged);
             this.Layout += new LayoutEventHandler(LookupGrid_Layout);
