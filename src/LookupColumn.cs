@@ -424,12 +424,12 @@ namespace BeltaRex
 		/// <include file='cspud_doc.xml' path='blockspud/membertypes[@category="9"]/membertype[@membertype="class"]/class[@class="LookupColumn"]/property[position="7"]/doc/*' />
 		public bool InvertibleEnabled
 		{
-			// The flag is copied into the descriptor too, so the lookup action sees the same
-			// invertible state as the grid.
+			// A column that cannot be inverted is saved as not invertible; otherwise the user's
+			// choice in the invertible row stays.
 			set
 			{
 				mbInvertibleEnabled = value;
-				if (mColumnDesc != null)
+				if (mColumnDesc != null && !mbInvertibleEnabled)
 				{
 					mColumnDesc.IsInvertible = mbInvertibleEnabled;
 				}

@@ -861,6 +861,14 @@ namespace BeltaRex
             }
         }
 
+        // Mono's grid does not raise Scroll when its rows scroll, so it is raised here;
+        // LookupGrid_Scroll passes on only a changed position.
+        protected override void GridVScrolled(object sender, ScrollEventArgs se)
+        {
+            base.GridVScrolled(sender, se);
+            OnScroll(EventArgs.Empty);
+        }
+
         protected void LookupGrid_Scroll(object sender, EventArgs e)
         {
 			if(!mbIgnoreScroll && mBuddyGrid != null)
@@ -1313,7 +1321,10 @@ namespace BeltaRex
 					// If the user is on the last column, then hitting tab
 					// should take him to the first column of the "buddy" grid.
 					if(CurrentCell.ColumnNumber == (TableStyles[0].GridColumnStyles.Count - 1) && mBuddyGrid.ColumnCount > 0)
+					{
 						mBuddyGrid.SetCurrentCell(CurrentCell.RowNumber, 0);
+						return mBuddyGrid.Focus();
+					}
 				}
 			}
 
@@ -1430,6 +1441,8 @@ namespace BeltaRex
         {
             if(TableStyles.Count >= 1 && sWidths.Length >= 1)
             {
+                // The restored widths replace the last column's remembered unexpanded width.
+                ResetLastColumnWidth();
                 string[] theWidths = sWidths.Split(',');
 
                 int i = 0;

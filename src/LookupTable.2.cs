@@ -209,6 +209,9 @@ namespace BeltaRex
                     !IsInvertibleRow(dr))
                 {
                     dr.Delete();
+                    // A row whose changes were accepted stays in Rows as deleted; this removes it.
+                    if (dr.RowState == DataRowState.Deleted)
+                        dr.AcceptChanges();
                 }
             }
         }
@@ -1013,9 +1016,8 @@ namespace BeltaRex
                                 }
                                 else
                                 {
-                                    // Only Int32 and Int16 are parsed. Values out of range throw
-                                    // OverflowException, which is not caught here, and other types
-                                    // are not checked.
+                                    // Only Int32 and Int16 are parsed; text that is not a number or
+                                    // is out of range is invalid, and other types are not checked.
                                     try
                                     {
                                         switch (dataType)
@@ -1032,7 +1034,7 @@ namespace BeltaRex
                                                 }
                                         }
                                     }
-                                    catch (FormatException)
+                                    catch (Exception e) when (e is FormatException || e is OverflowException)
                                     {
                                         verr = ValidationError.InvalidValueInInput;
                                     }
@@ -1190,8 +1192,8 @@ namespace BeltaRex
                         }
                         try
                         {
-                            double d1 = Convert.ToDouble(sx);
-                            double d2 = Convert.ToDouble(sy);
+                            double d1 = Convert.ToDouble(sx, System.Globalization.CultureInfo.InvariantCulture);
+                            double d2 = Convert.ToDouble(sy, System.Globalization.CultureInfo.InvariantCulture);
 
                             return (d1 < d2 ? -1 : (d1 > d2 ? 1 : 0));
                         }

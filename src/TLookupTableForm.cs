@@ -439,6 +439,16 @@ namespace BeltaRex
 
 		}
 
+		// Mono sends no WM_HELP for F1, so the key is turned into that message here.
+		protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
+		{
+			if (keyData != Keys.F1)
+				return base.ProcessCmdKey(ref msg, keyData);
+			Message help = Message.Create(Handle, 0x0053, IntPtr.Zero, IntPtr.Zero);
+			WndProc(ref help);
+			return true;
+		}
+
 		#region Generated Code
 		protected override void WndProc(ref Message m)
 		{

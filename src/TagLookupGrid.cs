@@ -924,6 +924,14 @@ namespace BeltaRex
             }
         }
 
+        // Mono's grid does not raise Scroll when its rows scroll, so it is raised here;
+        // LookupGrid_Scroll passes on only a changed position.
+        protected override void GridVScrolled(object sender, ScrollEventArgs se)
+        {
+            base.GridVScrolled(sender, se);
+            this.OnScroll(EventArgs.Empty);
+        }
+
         protected void LookupGrid_Scroll(object sender, EventArgs e)
         {
             // Passes vertical scrolling on to the buddy grid only when the positions differ. This
@@ -1385,12 +1393,12 @@ namespace BeltaRex
             {
                 if ((((keys & Keys.KeyCode) == Keys.Tab) && (this.mBuddyGrid != null)) && ((this.TableStyles.Count > 0) && (this.TableStyles[0].GridColumnStyles.Count > 0)))
                 {
-                    // A Tab on the last column moves the current cell to the first column of the
-                    // buddy grid on the same row, so Tab continues across both grids. The base
-                    // grid still receives the key afterwards.
+                    // A Tab on the last column moves the current cell and the focus to the first
+                    // column of the buddy grid on the same row, so Tab continues across both grids.
                     if ((CurrentCell.ColumnNumber == (this.TableStyles[0].GridColumnStyles.Count - 1)) && (this.mBuddyGrid.ColumnCount > 0))
                     {
                         this.mBuddyGrid.SetCurrentCell(CurrentCell.RowNumber, 0);
+                        return this.mBuddyGrid.Focus();
                     }
                 }
             }
@@ -1516,6 +1524,8 @@ namespace BeltaRex
         {
             if ((this.TableStyles.Count >= 1) && (sWidths.Length >= 1))
             {
+                // The restored widths replace the last column's remembered unexpanded width.
+                this.ResetLastColumnWidth();
                 string[] arrayWidths = sWidths.Split(new char[] { ',' });
 
                 int i = 0;

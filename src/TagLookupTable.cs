@@ -204,7 +204,11 @@ namespace BeltaRex
 				// Only data and new rows can be deleted; the entry, unmatched and invertible rows
 				// always stay in the table.
 				if (!IsDefaultNewRow(dr) && !IsUnmatchedRow(dr) && !IsInvertibleRow(dr))
+				{
 					dr.Delete();
+					// A row whose changes were accepted stays in Rows as deleted; this removes it.
+					if (dr.RowState == DataRowState.Deleted) dr.AcceptChanges();
+				}
 			}
 		}
 
@@ -895,8 +899,7 @@ namespace BeltaRex
 								    case DwgDataType.DwgInt32:
 								    {
 									    // The result is thrown away; only whether the text parses
-									    // matters. OverflowException is not caught and leaves this
-									    // method.
+									    // within range matters.
 									    Convert.ToInt32(sPropertyValue);
 									    break;
 								    }
@@ -907,7 +910,7 @@ namespace BeltaRex
 							        }
 						        }
 						    }
-						    catch (FormatException)
+						    catch (Exception e) when (e is FormatException || e is OverflowException)
 						    {
 							    iErr = ValidationError.InvalidValueInInput;
 						    }

@@ -51,8 +51,8 @@ namespace BeltaRex
 
                         try
                         {
-                            double d1 = Convert.ToDouble(s1);
-                            double d2 = Convert.ToDouble(s2);
+                            double d1 = Convert.ToDouble(s1, System.Globalization.CultureInfo.InvariantCulture);
+                            double d2 = Convert.ToDouble(s2, System.Globalization.CultureInfo.InvariantCulture);
                             return d1 < d2 ? -1 : d1 > d2 ? 1 : 0;
                         }
                         catch (FormatException)

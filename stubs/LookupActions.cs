@@ -268,12 +268,13 @@ namespace ZwSoft.ZwCAD.Internal.DatabaseServices
 	{
 		private const string RangeSeparator = "..";
 
-		/// <summary>canonical = the invariant form of display; "" when display does not parse.</summary>
+		/// <summary>canonical = the invariant form of display (current-culture or canonical text); "" when it does not parse.</summary>
 		public static void SystemRangeToCanonical(int units, string display, ref string canonical)
 		{
 			double low, high;
 			bool bRange;
-			if (TryParse(display, CultureInfo.CurrentCulture, out low, out high, out bRange))
+			if (TryParse(display, CultureInfo.CurrentCulture, out low, out high, out bRange) ||
+				TryParse(display, CultureInfo.InvariantCulture, out low, out high, out bRange))
 			{
 				canonical = Format(low, high, CultureInfo.InvariantCulture);
 			}
