@@ -118,46 +118,19 @@ namespace ZwSoft.ZwCAD.Internal.DatabaseServices
 		/// <summary>The first null (empty or blank) cell in any column: failed = {row, column}.</summary>
 		public static bool NullsInInputColumns(Array table, LookupColumnDescriptorCollection cols, ref Array failed)
 		{
-			int nColumns = ColumnCount(cols);
-			int nRows = RowCount(table, cols);
-			for (int r = 0; r < nRows; r++)
-			{
-				for (int c = 0; c < nColumns; c++)
-				{
-					if (IsNullCell(CellText(table, r * nColumns + c)))
-					{
-						failed = new int[] { r, c };
-						return true;
-					}
-				}
-			}
-			return false;
+			return FirstCell(table, cols, (c, sCell) => IsNullCell(sCell), ref failed);
 		}
 
 		/// <summary>An input cell holding a range whose ends differ: failed = {row, column}.</summary>
 		public static bool NonSingletonRangeInInputColumns(Array table, LookupColumnDescriptorCollection cols, ref Array failed)
 		{
-			int nColumns = ColumnCount(cols);
-			int nRows = RowCount(table, cols);
-			for (int r = 0; r < nRows; r++)
+			return FirstCell(table, cols, (c, sCell) =>
 			{
-				for (int c = 0; c < nColumns; c++)
-				{
-					if (cols[c].IsOutputColumn)
-					{
-						continue;
-					}
-					double low, high;
-					bool bRange;
-					string sCell = CellText(table, r * nColumns + c);
-					if (RangeParser.TryParse(sCell, CultureInfo.InvariantCulture, out low, out high, out bRange) && bRange && low != high)
-					{
-						failed = new int[] { r, c };
-						return true;
-					}
-				}
-			}
-			return false;
+				double low, high;
+				bool bRange;
+				return !cols[c].IsOutputColumn &&
+					RangeParser.TryParse(sCell, CultureInfo.InvariantCulture, out low, out high, out bRange) && bRange && low != high;
+			}, ref failed);
 		}
 
 		/// <summary>Two rows equal (trimmed, ordinal) over all input columns: failed = {row1, row2}.</summary>
@@ -193,6 +166,25 @@ namespace ZwSoft.ZwCAD.Internal.DatabaseServices
 					if (bEqual)
 					{
 						failed = new int[] { r1, r2 };
+						return true;
+					}
+				}
+			}
+			return false;
+		}
+
+		/// <summary>The first cell, row by row, for which test(column, text) holds: failed = {row, column}.</summary>
+		private static bool FirstCell(Array table, LookupColumnDescriptorCollection cols, Func<int, string, bool> test, ref Array failed)
+		{
+			int nColumns = ColumnCount(cols);
+			int nRows = RowCount(table, cols);
+			for (int r = 0; r < nRows; r++)
+			{
+				for (int c = 0; c < nColumns; c++)
+				{
+					if (test(c, CellText(table, r * nColumns + c)))
+					{
+						failed = new int[] { r, c };
 						return true;
 					}
 				}
