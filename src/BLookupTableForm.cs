@@ -439,6 +439,14 @@ namespace BeltaRex
             ZwSoft.ZwCAD.Internal.HelpCenter.InvokeHelp("PropertyLookupTableDialog");     
         }
 
+        // Mono passes the Escape that closes a grid's context menu on to the dialog, which would
+        // close as well.
+        protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
+        {
+            return base.ProcessCmdKey(ref msg, keyData) ||
+                (keyData == Keys.Escape && (InputGrid.ContextMenuShown || OutputGrid.ContextMenuShown));
+        }
+
         /// <summary>
         /// Clean up any resources being used.
         /// </summary>

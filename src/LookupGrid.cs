@@ -22,6 +22,7 @@ namespace BeltaRex
         private const int WM_KEYDOWN                            = 0x0100;
         private const int WM_SYSKEYDOWN                         = 0x0104;
         private const int SRCCOPY                               = 0x00CC0020;
+        private bool mbContextMenuShown                         = false;
         private bool mbDraggingColumn                           = false;
         private bool mbDraggingRow                              = false;
 		private bool mbIgnoreClick                              = false;
@@ -77,9 +78,13 @@ namespace BeltaRex
             HorizScrollBar.VisibleChanged   += new System.EventHandler(HorizScrollBar_VisibleChanged);
             Layout                          += new System.Windows.Forms.LayoutEventHandler(LookupGrid_Layout);
             Scroll                          += new EventHandler(LookupGrid_Scroll);
+            // Mono's grid raises no Scroll; whether keys, the wheel or the bar move its rows, its
+            // scroll bar's value follows them. An unbound grid has no rows to pass on.
+            VertScrollBar.ValueChanged      += delegate { if(DataSource != null) OnScroll(EventArgs.Empty); };
 
             mContextMenu                    = new ContextMenu();
             mContextMenu.Popup              += new EventHandler(ContextMenu_Popup);
+            mContextMenu.Collapse           += delegate { mbContextMenuShown = false; };
 
             ContextMenu                     = mContextMenu;
 
@@ -136,6 +141,7 @@ namespace BeltaRex
         
         private void ContextMenu_Popup(object sender, EventArgs e)
         {
+            mbContextMenuShown = true;
             mContextMenu.MenuItems.Clear();
             mnContextMenuRow            = -1;
             mnContextMenuColumn         = -1;
@@ -144,6 +150,8 @@ namespace BeltaRex
             mbIgnoreClick = true;
 
 			HitTestInfo theInfo         = HitTest(PointToClient(Cursor.Position));
+            // Every command of both menus changes cells, rows or columns.
+            EndCellEdit(true);
 
 			if(theInfo.Type == System.Windows.Forms.DataGrid.HitTestType.ColumnHeader)
 			{
@@ -295,6 +303,13 @@ namespace BeltaRex
 				mLookupTable.DeleteColumn(gridColumn.MappingName);
 				view.Sort				= String.Format("{0}", ColumnName.RowWeight);
 
+				// The view's reset opens the current cell's editor again, and Mono's grid keeps the
+				// current cell's column number: the current cell moves to the first column, which
+				// stays in range, with no editor left open.
+				EndCellEdit(false);
+				CurrentCell = new DataGridCell(CurrentCell.RowNumber, 0);
+				EndCellEdit(false);
+
 				style.GridColumnStyles.Remove(gridColumn);
 
 				IgnoreLayout = false;
@@ -382,6 +397,27 @@ namespace BeltaRex
 			{
 				return;
 			}
+        }
+
+        /// <summary>
+        /// Ends the cell edit in progress here and, with bInBuddy, in the buddy grid. Mono's grid
+        /// keeps its editor open while rows or columns change under it, and the editor would then
+        /// show, and write back, the old value in the cell that took the edited one's place.
+        /// </summary>
+        private void EndCellEdit(bool bInBuddy)
+        {
+            if(ColumnCount > 0)
+            {
+                foreach(LookupGridColumn theStyle in TableStyles[0].GridColumnStyles)
+                    theStyle.HideCombobox();
+
+                EndEdit(TableStyles[0].GridColumnStyles[CurrentCell.ColumnNumber], CurrentCell.RowNumber, false);
+                // The row holds the value as a pending edit until the grid leaves the row.
+                ((CurrencyManager)this.BindingContext[DataSource, DataMember]).EndCurrentEdit();
+            }
+
+            if(bInBuddy && mBuddyGrid != null)
+                mBuddyGrid.EndCellEdit(false);
         }
 
 		private void ExpandLastColumnWidth()
@@ -861,14 +897,6 @@ namespace BeltaRex
             }
         }
 
-        // Mono's grid does not raise Scroll when its rows scroll, so it is raised here;
-        // LookupGrid_Scroll passes on only a changed position.
-        protected override void GridVScrolled(object sender, ScrollEventArgs se)
-        {
-            base.GridVScrolled(sender, se);
-            OnScroll(EventArgs.Empty);
-        }
-
         protected void LookupGrid_Scroll(object sender, EventArgs e)
         {
 			if(!mbIgnoreScroll && mBuddyGrid != null)
@@ -990,6 +1018,8 @@ namespace BeltaRex
 		{
 			if(ColumnCount >= 2)
 			{
+				// The equal widths replace the last column's remembered unexpanded width.
+				ResetLastColumnWidth();
 				// Splits the width past the row headers evenly. Any remainder pixels are left
 				// over, and the vertical scrollbar is not subtracted.
 				int nWidth = (Width - (RowHeadersVisible ? RowHeaderWidth : 0))/ ColumnCount;
@@ -1012,6 +1042,7 @@ namespace BeltaRex
         {
             if(fromColumn != toColumn)
             {
+                EndCellEdit(true);
                 DataGridTableStyle table    = (DataGridTableStyle)TableStyles[0];
 
 				ArrayList styles            = new ArrayList();
@@ -1143,6 +1174,14 @@ namespace BeltaRex
 
             if(theInfo.Type == HitTestType.ColumnHeader)
                 SelectColumn(theInfo.Column, true);
+        }
+
+        // Binding the grid again, as Sort and a new entry row do, scrolls it back to its first row.
+        protected override void OnDataSourceChanged(EventArgs e)
+        {
+            base.OnDataSourceChanged(e);
+            if(DataSource != null && mBuddyGrid != null)
+                ScrollToRow(mBuddyGrid.VertScrollBar.Value);
         }
 
         protected override void OnMouseDown(MouseEventArgs e)
@@ -1311,6 +1350,17 @@ namespace BeltaRex
 					// If the user hits the DEL key, then we need to ensure that
 					// the "Default" row is not selected.
 					DeselectDefaultRows();
+
+					// The selected rows go as Delete row deletes them; Mono's grid removes them one
+					// index after another, so each later index points past its row.
+					if(GetSelectedRows().Count > 0)
+					{
+						// Mono's grids repaint as a row above the current one goes, before they drop
+						// it, so the current row moves up to the first row that goes.
+						((CurrencyManager)this.BindingContext[DataSource, DataMember]).Position = GetIndex(GetFirstSelectedRow());
+						MoveOrDeleteRows(3);
+						return true;
+					}
 				}
 			}
 
@@ -1322,8 +1372,10 @@ namespace BeltaRex
 					// should take him to the first column of the "buddy" grid.
 					if(CurrentCell.ColumnNumber == (TableStyles[0].GridColumnStyles.Count - 1) && mBuddyGrid.ColumnCount > 0)
 					{
+						// The buddy takes the focus first, or its focus leaves the cell's editor.
+						mBuddyGrid.Focus();
 						mBuddyGrid.SetCurrentCell(CurrentCell.RowNumber, 0);
-						return mBuddyGrid.Focus();
+						return true;
 					}
 				}
 			}
@@ -1395,6 +1447,8 @@ namespace BeltaRex
 				// Drives the grid's own vertical scroll handler to the given position.
 				// mbIgnoreScroll stops this from being passed back to the buddy.
 				GridVScrolled(this, new System.Windows.Forms.ScrollEventArgs(System.Windows.Forms.ScrollEventType.LargeIncrement, theRow));
+				// Mono's handler leaves the scroll bar where it was.
+				VertScrollBar.Value = theRow;
 				mbIgnoreScroll = false;
             }
         }
@@ -1651,6 +1705,12 @@ namespace BeltaRex
 			get { return Graphics.FromHwnd(Handle).MeasureString(Name, HeaderFont).ToSize().Height + ColumnHeaderHeightOffset; }
         }
 
+        public bool ContextMenuShown
+        {
+			// True from the context menu's popup until it closes.
+			get { return mbContextMenuShown; }
+        }
+
 		public bool HorizScrollBarVisible
 		{
 			get { return HorizScrollBar.Visible; }
@@ -1725,6 +1785,9 @@ namespace BeltaRex
 					// indices used throughout depend on this order.
 					theView.AllowNew= false;
 					theView.Sort	= String.Format("{0}", ColumnName.RowWeight);
+					// Mono's grid repaints no row that only moves in the view, as rows do when
+					// inserted, moved or sorted, so the grid is repainted on every change.
+					theView.ListChanged += delegate { Invalidate(); };
 
 					SetInvertibleRowHeight();
 				}

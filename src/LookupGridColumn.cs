@@ -76,6 +76,12 @@ namespace BeltaRex
 				dg.IgnoreLayout = false;
 
 				DataGridTableStyle.DataGrid.Scroll -= DataGrid_Scroll;
+
+				// The drop-down was the cell's editor, so the edit ends with it; a text box left
+				// open under it would write its old text over the value picked here once clicked.
+				if (TextBox.Visible) {
+					dg.EndEdit (this, dg.CurrentCell.RowNumber, true);
+				}
 			}
 		}
 
@@ -187,6 +193,13 @@ namespace BeltaRex
 		public void HideCombobox ()
 		{
 			if (mComboBox.Visible) {
+				mComboBox.DroppedDown = false;
+				// Mono raises no Leave for a drop-down hidden while it has the focus, so the value
+				// picked is written now, and none later, when its row may have moved.
+				if (mComboBox.Focused) {
+					ComboBox_Leave (mComboBox, EventArgs.Empty);
+					mComboBox.SelectedIndex = -1;
+				}
 				mComboBox.Hide ();
 			}
 		}

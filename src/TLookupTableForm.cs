@@ -439,11 +439,13 @@ namespace BeltaRex
 
 		}
 
-		// Mono sends no WM_HELP for F1, so the key is turned into that message here.
+		// Mono sends no WM_HELP for F1, so the key is turned into that message here. It also passes
+		// the Escape that closes a grid's context menu on to the dialog, which would close as well.
 		protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
 		{
 			if (keyData != Keys.F1)
-				return base.ProcessCmdKey(ref msg, keyData);
+				return base.ProcessCmdKey(ref msg, keyData) ||
+					(keyData == Keys.Escape && (InputGrid.ContextMenuShown || OutputGrid.ContextMenuShown));
 			Message help = Message.Create(Handle, 0x0053, IntPtr.Zero, IntPtr.Zero);
 			WndProc(ref help);
 			return true;

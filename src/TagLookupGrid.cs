@@ -15,6 +15,7 @@ namespace BeltaRex
         private const int BORDERWIDTH = 2;
         private const int CaptionHeightOffset = 6;
         private const int ColumnHeaderHeightOffset = 8;
+        private bool mbContextMenuShown = false;
         private bool mbDraggingColumn = false;
         private bool mbDraggingRow = false;
         private bool mbIgnoreClick = false;
@@ -75,11 +76,15 @@ namespace BeltaRex
             this.HorizScrollBar.VisibleChanged += new EventHandler(HorizScrollBar_VisibleChanged);
             this.Layout += new LayoutEventHandler(LookupGrid_Layout);
             this.Scroll += new EventHandler(LookupGrid_Scroll);
+            // Mono's grid raises no Scroll; whether keys, the wheel or the bar move its rows, its
+            // scroll bar's value follows them. An unbound grid has no rows to pass on.
+            this.VertScrollBar.ValueChanged += delegate { if (base.DataSource != null) this.OnScroll(EventArgs.Empty); };
 
             // Create Context menu
             this.mContextMenu = new ContextMenu();
 
             this.mContextMenu.Popup += new EventHandler(this.ContextMenu_Popup);
+            this.mContextMenu.Collapse += delegate { this.mbContextMenuShown = false; };
             this.ContextMenu = this.mContextMenu;
 
             // Create Menu objects
@@ -184,12 +189,15 @@ namespace BeltaRex
         /// </summary>
         private void ContextMenu_Popup(object sender, EventArgs e)
         {
+            this.mbContextMenuShown = true;
             this.mContextMenu.MenuItems.Clear();
             this.mnContextMenuRow = -1;
             this.mnContextMenuColumn = -1;
             this.mbIgnoreClick = true;
 
             DataGrid.HitTestInfo info = this.HitTest(this.PointToClient(Cursor.Position));
+            // Every command of both menus changes cells, rows or columns.
+            this.EndCellEdit(true);
             if (info.Type == DataGrid.HitTestType.ColumnHeader)
             {
                 this.mnContextMenuRow = info.Row;
@@ -359,6 +367,12 @@ namespace BeltaRex
                 dv.Sort = "";
                 this.mLookupTable.DeleteColumn(myStyle.MappingName);
                 dv.Sort = string.Format("{0}", ColumnName.RowWeight);
+                // The view's reset opens the current cell's editor again, and Mono's grid keeps the
+                // current cell's column number: the current cell moves to the first column, which
+                // stays in range, with no editor left open.
+                this.EndCellEdit(false);
+                this.CurrentCell = new DataGridCell(CurrentCell.RowNumber, 0);
+                this.EndCellEdit(false);
                 tableStyle.GridColumnStyles.Remove(myStyle);
                 this.IgnoreLayout = false;
                 this.ExpandLastColumnWidth();
@@ -437,6 +451,29 @@ namespace BeltaRex
             }
             catch (SecurityException)
             {
+            }
+        }
+
+        /// <summary>
+        /// Ends the cell edit in progress here and, with bInBuddy, in the buddy grid. Mono's grid
+        /// keeps its editor open while rows or columns change under it, and the editor would then
+        /// show, and write back, the old value in the cell that took the edited one's place.
+        /// </summary>
+        private void EndCellEdit(bool bInBuddy)
+        {
+            if (this.ColumnCount > 0)
+            {
+                foreach (TagLookupGridColumn cs in this.TableStyles[0].GridColumnStyles)
+                {
+                    cs.HideCombobox();
+                }
+                this.EndEdit(this.TableStyles[0].GridColumnStyles[CurrentCell.ColumnNumber], CurrentCell.RowNumber, false);
+                // The row holds the value as a pending edit until the grid leaves the row.
+                ((CurrencyManager)base.BindingContext[base.DataSource, base.DataMember]).EndCurrentEdit();
+            }
+            if (bInBuddy && (this.mBuddyGrid != null))
+            {
+                this.mBuddyGrid.EndCellEdit(false);
             }
         }
 
@@ -924,14 +961,6 @@ namespace BeltaRex
             }
         }
 
-        // Mono's grid does not raise Scroll when its rows scroll, so it is raised here;
-        // LookupGrid_Scroll passes on only a changed position.
-        protected override void GridVScrolled(object sender, ScrollEventArgs se)
-        {
-            base.GridVScrolled(sender, se);
-            this.OnScroll(EventArgs.Empty);
-        }
-
         protected void LookupGrid_Scroll(object sender, EventArgs e)
         {
             // Passes vertical scrolling on to the buddy grid only when the positions differ. This
@@ -1060,6 +1089,8 @@ namespace BeltaRex
             int nWidth;
             if (this.ColumnCount >= 2)
             {
+                // The equal widths replace the last column's remembered unexpanded width.
+                this.ResetLastColumnWidth();
                 // The row header width is taken off first. Integer division leaves up to
                 // ColumnCount - 1 pixels unused.
                 nWidth = (this.Width - (this.RowHeadersVisible ? this.RowHeaderWidth : 0)) / this.ColumnCount;
@@ -1083,6 +1114,7 @@ namespace BeltaRex
         {
             if (fromColumn != toColumn)
             {
+                this.EndCellEdit(true);
                 DataGridTableStyle dgTableStyle = this.TableStyles[0];
                 ArrayList styleList = new ArrayList();
                 for (int i = 0; i < dgTableStyle.GridColumnStyles.Count; i++)
@@ -1225,6 +1257,16 @@ namespace BeltaRex
             if (info.Type == DataGrid.HitTestType.ColumnHeader)
             {
                 this.SelectColumn(info.Column, true);
+            }
+        }
+
+        // Binding the grid again, as Sort and a new entry row do, scrolls it back to its first row.
+        protected override void OnDataSourceChanged(EventArgs e)
+        {
+            base.OnDataSourceChanged(e);
+            if ((base.DataSource != null) && (this.mBuddyGrid != null))
+            {
+                this.ScrollToRow(this.mBuddyGrid.VertScrollBar.Value);
             }
         }
 
@@ -1387,6 +1429,17 @@ namespace BeltaRex
                 if ((msg.Msg == WM_KEYDOWN) || ((msg.Msg == WM_SYSKEYDOWN) && (ModifierKeys == Keys.Alt)))
                 {
                     this.DeselectDefaultRows();
+
+                    // The selected rows go as Delete row deletes them; Mono's grid removes them one
+                    // index after another, so each later index points past its row.
+                    if (this.GetSelectedRows().Count > 0)
+                    {
+                        // Mono's grids repaint as a row above the current one goes, before they drop
+                        // it, so the current row moves up to the first row that goes.
+                        ((CurrencyManager)base.BindingContext[base.DataSource, base.DataMember]).Position = this.GetIndex(this.GetFirstSelectedRow());
+                        this.MoveOrDeleteRows(3);
+                        return true;
+                    }
                 }
             }
             else
@@ -1397,8 +1450,10 @@ namespace BeltaRex
                     // column of the buddy grid on the same row, so Tab continues across both grids.
                     if ((CurrentCell.ColumnNumber == (this.TableStyles[0].GridColumnStyles.Count - 1)) && (this.mBuddyGrid.ColumnCount > 0))
                     {
+                        // The buddy takes the focus first, or its focus leaves the cell's editor.
+                        this.mBuddyGrid.Focus();
                         this.mBuddyGrid.SetCurrentCell(CurrentCell.RowNumber, 0);
-                        return this.mBuddyGrid.Focus();
+                        return true;
                     }
                 }
             }
@@ -1474,6 +1529,8 @@ namespace BeltaRex
                 // Scrolls through the protected DataGrid handler. mbIgnoreScroll stops the
                 // resulting Scroll event from echoing back to the buddy grid and looping.
                 this.GridVScrolled(this, new ScrollEventArgs(ScrollEventType.LargeIncrement, theRow));
+                // Mono's handler leaves the scroll bar where it was.
+                this.VertScrollBar.Value = theRow;
                 this.mbIgnoreScroll = false;
             }
         }
@@ -1746,6 +1803,17 @@ namespace BeltaRex
             }
         }
 
+        /// <summary>
+        /// True from the context menu's popup until it closes.
+        /// </summary>
+        public bool ContextMenuShown
+        {
+            get
+            {
+                return this.mbContextMenuShown;
+            }
+        }
+
         public bool HorizScrollBarVisible
         {
             get
@@ -1841,6 +1909,9 @@ namespace BeltaRex
                     // RowWeight, which every positional lookup in this class relies on.
                     dv.AllowNew = false;
                     dv.Sort = string.Format("{0}", ColumnName.RowWeight);
+                    // Mono's grid repaints no row that only moves in the view, as rows do when
+                    // inserted, moved or sorted, so the grid is repainted on every change.
+                    dv.ListChanged += delegate { this.Invalidate(); };
 
                     this.SetInvertibleRowHeight();
                 }

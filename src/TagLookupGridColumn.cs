@@ -107,6 +107,11 @@ namespace BeltaRex
 
 				// disconnect scroll event
 				DataGridTableStyle.DataGrid.Scroll -= new EventHandler(DataGrid_Scroll);
+
+				// The drop-down was the cell's editor, so the edit ends with it; a text box left
+				// open under it would write its old text over the value picked here once clicked.
+				if (this.TextBox.Visible)
+					grid.EndEdit(this, grid.CurrentCell.RowNumber, true);
 			}
 		}
 
@@ -249,7 +254,17 @@ namespace BeltaRex
 		public void HideCombobox()
 		{
 			if (mComboBox.Visible)
+			{
+				mComboBox.DroppedDown = false;
+				// Mono raises no Leave for a drop-down hidden while it has the focus, so the value
+				// picked is written now, and none later, when its row may have moved.
+				if (mComboBox.Focused)
+				{
+					ComboBox_Leave(mComboBox, EventArgs.Empty);
+					mComboBox.SelectedIndex = -1;
+				}
 				mComboBox.Hide();
+			}
 		}
 		
 		/// <summary>

@@ -279,7 +279,16 @@ namespace BeltaRex.Tests
 				d.In.CurrentCell = new DataGridCell(2, 1);
 				Ui.Key(d.In, Keys.Tab);
 				Assert.Equal(new DataGridCell(2, 0), d.Out.CurrentCell);
-				Assert.True(d.Out.ContainsFocus);
+				Assert.True(((DataGridTextBoxColumn)Ui.Style(d.Out, Ui.msSize)).TextBox.Focused);
+
+				// Escape on a column menu closes the menu alone; once it is closed, the dialog.
+				Control button = (Control)Ui.Get(d.mForm, "button_AddProp");
+				Ui.Menu(d.In, -1, 0, Properties.BeltaRex.MenuItemSort);
+				Ui.Key(button, Keys.Escape);
+				Assert.Equal(DialogResult.None, d.mForm.DialogResult);
+				Ui.Call(d.In.ContextMenu, "OnCollapse", EventArgs.Empty);
+				Ui.Key(button, Keys.Escape);
+				Assert.Equal(DialogResult.Cancel, d.mForm.DialogResult);
 
 				// Scrolling the input grid (its scroll bar thumb) by twelve rows.
 				for (int i = 0; i < 30; i++)
@@ -289,6 +298,12 @@ namespace BeltaRex.Tests
 				ScrollBar bar = (ScrollBar)Ui.Call(d.In, "get_VertScrollBar");
 				bar.Value = 12;
 				Ui.Call(bar, "OnScroll", new ScrollEventArgs(ScrollEventType.ThumbPosition, 12));
+				Assert.Equal(d.In.GetCellBounds(12, 0).Y, d.Out.GetCellBounds(12, 0).Y);
+				Assert.Equal(12, ((ScrollBar)Ui.Call(d.Out, "get_VertScrollBar")).Value);
+				// Then a value typed in the entry row, and the mouse wheel over the right grid.
+				Ui.Put(d.Out, Ui.msSize, 33, "S30");
+				Assert.Equal(d.In.GetCellBounds(12, 0).Y, d.Out.GetCellBounds(12, 0).Y);
+				Ui.Call(d.Out, "OnMouseWheel", new MouseEventArgs(MouseButtons.None, 0, 5, 5, -120));
 				Assert.Equal(d.In.GetCellBounds(12, 0).Y, d.Out.GetCellBounds(12, 0).Y);
 			}
 		}

@@ -206,12 +206,37 @@ namespace BeltaRex.Tests
 			Message down = Message.Create(c.Handle, 0x100, (IntPtr)key, (IntPtr)1);
 			if (c.PreProcessControlMessage(ref down) != PreProcessControlState.MessageProcessed)
 			{
-				Type xplat = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI");
-				Type msg = typeof(Control).Assembly.GetType("System.Windows.Forms.Msg");
-				MethodInfo post = xplat.GetMethod("PostMessage", BindingFlags.NonPublic | BindingFlags.Static, null, new[] { typeof(IntPtr), msg, typeof(IntPtr), typeof(IntPtr) }, null);
-				post.Invoke(null, new object[] { c.Handle, Enum.ToObject(msg, 0x100), (IntPtr)key, (IntPtr)1 });
-				Application.DoEvents();
+				Post(c, 0x100, (int)key, 1);
 			}
+		}
+
+		/// <summary>Clicks a point (client) of the control: on the child shown there, if any.</summary>
+		public static void Click(Control c, Point p)
+		{
+			Cursor.Position = c.PointToScreen(p);
+			Control child = c.GetChildAtPoint(p, GetChildAtPointSkip.Invisible);
+			if (child != null)
+			{
+				p = child.PointToClient(Cursor.Position);
+				c = child;
+			}
+			Post(c, 0x201, 1, p.Y << 16 | p.X);
+			Post(c, 0x202, 0, p.Y << 16 | p.X);
+		}
+
+		static void Post(Control c, int nMsg, int wParam, int lParam)
+		{
+			Type xplat = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI");
+			Type msg = typeof(Control).Assembly.GetType("System.Windows.Forms.Msg");
+			MethodInfo post = xplat.GetMethod("PostMessage", BindingFlags.NonPublic | BindingFlags.Static, null, new[] { typeof(IntPtr), msg, typeof(IntPtr), typeof(IntPtr) }, null);
+			post.Invoke(null, new object[] { c.Handle, Enum.ToObject(msg, nMsg), (IntPtr)wParam, (IntPtr)lParam });
+			Application.DoEvents();
+		}
+
+		/// <summary>The texts of the cell editors (text boxes, drop-downs) the grid shows.</summary>
+		public static string[] Editors(DataGrid g)
+		{
+			return g.Controls.Cast<Control>().Where(c => c.Visible && (c is TextBox || c is ComboBox)).Select(c => c.Text).ToArray();
 		}
 
 		/// <summary>The action's table as saved: row-major cells and the column descriptors.</summary>

@@ -1,0 +1,96 @@
+using System;
+using System.Windows.Forms;
+using Xunit;
+
+namespace BeltaRex.Tests
+{
+	/// <summary>
+	/// The grids under Mono: the cell edit in progress ends before the dialog's own code changes rows
+	/// or columns, and both grids then show the table as it is.
+	/// </summary>
+	public class GridTests
+	{
+		static TextBox Box(DataGrid g, string sColumn)
+		{
+			return ((DataGridTextBoxColumn)Ui.Style(g, sColumn)).TextBox;
+		}
+
+		[Theory, InlineData(false), InlineData(true)]
+		public void TableChangesEndTheEdit(bool bTag)
+		{
+			using (Dlg d = new Dlg(bTag))
+			{
+				// A column deleted while a value is typed in it, then another cell clicked.
+				d.AddProperties(true, "Finish");
+				d.Out.Focus();
+				d.Out.CurrentCell = new DataGridCell(0, 1);
+				Box(d.Out, Ui.msFinish).Text = "Matte";
+				Ui.Menu(d.Out, -1, 1, Properties.BeltaRex.MenuItemDeleteColumn).PerformClick();
+				Assert.Empty(Ui.Editors(d.Out));
+				d.Out.CurrentCell = new DataGridCell(1, 0);
+
+				// A value typed on the right, then the left grid sorted twice.
+				d.Out.CurrentCell = new DataGridCell(0, 0);
+				Box(d.Out, Ui.msSize).Text = "Tiny";
+				Ui.Menu(d.In, -1, 0, Properties.BeltaRex.MenuItemSort).PerformClick();
+				Ui.Menu(d.In, -1, 0, Properties.BeltaRex.MenuItemSort).PerformClick();
+				d.In.Focus();
+				Assert.Equal(new[] { "Large", "Medium", "Tiny", null, "Custom", null }, Ui.Cells(d.Out, Ui.msSize));
+
+				// A row moved down with a value picked in its open drop-down; the other grid repaints.
+				d.In.CurrentCell = new DataGridCell(0, 0);
+				ComboBox box = (ComboBox)Ui.Get(Ui.Style(d.In, Ui.msDistance), "mComboBox");
+				box.SelectedIndex = 0;
+				MenuItem down = Ui.Menu(d.In, 0, 0, Properties.BeltaRex.MenuItemMoveRowDown);
+				int nRepainted = 0;
+				d.Out.Invalidated += delegate { nRepainted++; };
+				down.PerformClick();
+				Assert.Empty(Ui.Editors(d.In));
+				Assert.NotEqual(0, nRepainted);
+				d.Out.Focus();
+				Assert.Equal(new[] { "2.5", "1", "1", null, null, null }, Ui.Cells(d.In, Ui.msDistance));
+
+				// A column dragged with a drop-down open.
+				d.AddProperties(false, "Count");
+				d.In.CurrentCell = new DataGridCell(1, 0);
+				box.DroppedDown = true;
+				Ui.Call(d.In, "MoveColumn", 0, 1);
+				Assert.Empty(Ui.Editors(d.In));
+				Assert.False(box.DroppedDown);
+			}
+		}
+
+		[Theory, InlineData(false), InlineData(true)]
+		public void DeleteKeyDeletesTheSelectedRows(bool bTag)
+		{
+			using (Dlg d = new Dlg(bTag))
+			{
+				// Rows 1 to the invertible row selected from the first row header, the last clicked.
+				d.In.Focus();
+				d.In.CurrentCell = new DataGridCell(5, 0);
+				for (int i = 0; i < 6; i++)
+				{
+					d.In.Select(i);
+				}
+				Ui.Key(d.In, Keys.Delete);
+				d.Out.CurrentCell = new DataGridCell(1, 0);
+				Assert.Equal(new[] { RowType.DefaultNew, RowType.Unmatched, RowType.Invertible }, Ui.Types(d.In));
+				Assert.Equal(new[] { null, "Custom", null }, Ui.Cells(d.Out, Ui.msSize));
+			}
+		}
+
+		[Theory, InlineData(false), InlineData(true)]
+		public void AuditedCellKeepsThePick(bool bTag)
+		{
+			using (Dlg d = new Dlg(bTag))
+			{
+				d.Table.Rows[1][Ui.msDistance] = DBNull.Value;
+				Assert.Equal(Properties.BeltaRex.AuditErrorNullInInput, Ui.Box(() => d.Click("button_Check_Click")));
+				Ui.Click(d.In, Ui.At(d.In, 1, 0));
+				Ui.Drop(d.In, Ui.msDistance, 1, "2.5");
+				d.Out.Focus();
+				Assert.Equal("2.5", Ui.Cells(d.In, Ui.msDistance)[1]);
+			}
+		}
+	}
+}
