@@ -1353,11 +1353,12 @@ namespace BeltaRex
 
 					// The selected rows go as Delete row deletes them; Mono's grid removes them one
 					// index after another, so each later index points past its row.
-					if(GetSelectedRows().Count > 0)
+					DataRow theFirstRow = GetFirstSelectedRow();
+					if(theFirstRow != null)
 					{
 						// Mono's grids repaint as a row above the current one goes, before they drop
 						// it, so the current row moves up to the first row that goes.
-						((CurrencyManager)this.BindingContext[DataSource, DataMember]).Position = GetIndex(GetFirstSelectedRow());
+						((CurrencyManager)this.BindingContext[DataSource, DataMember]).Position = GetIndex(theFirstRow);
 						MoveOrDeleteRows(3);
 						return true;
 					}

@@ -1432,11 +1432,12 @@ namespace BeltaRex
 
                     // The selected rows go as Delete row deletes them; Mono's grid removes them one
                     // index after another, so each later index points past its row.
-                    if (this.GetSelectedRows().Count > 0)
+                    DataRow drFirst = this.GetFirstSelectedRow();
+                    if (drFirst != null)
                     {
                         // Mono's grids repaint as a row above the current one goes, before they drop
                         // it, so the current row moves up to the first row that goes.
-                        ((CurrencyManager)base.BindingContext[base.DataSource, base.DataMember]).Position = this.GetIndex(this.GetFirstSelectedRow());
+                        ((CurrencyManager)base.BindingContext[base.DataSource, base.DataMember]).Position = this.GetIndex(drFirst);
                         this.MoveOrDeleteRows(3);
                         return true;
                     }
