@@ -85,6 +85,14 @@ namespace BeltaRex
 			}
 		}
 
+		// Mono's grid ends a cell's edit through Commit before it moves to another cell; the
+		// drop-down's pick is written then too, not once the next cell's editor takes the focus.
+		protected override bool Commit (CurrencyManager dataSource, int rowNum)
+		{
+			HideCombobox ();
+			return base.Commit (dataSource, rowNum);
+		}
+
 		private void DataGrid_Scroll (Object sender, EventArgs e)
 		{
 			mComboBox.Hide ();
@@ -271,9 +279,12 @@ namespace BeltaRex
 				// is added, so a blank row always trails.
 				if (LookupTable.IsDefaultNewRow (dr)) {
 					//Add new default new row.
+					// Mono's grid, bound again, puts its current cell on the first row.
+					DataGridCell theCell = dg.CurrentCell;
 					dg.DataSource = null;
 					t.AddNewRow ();
 					dg.DataSource = t;
+					dg.CurrentCell = theCell;
 				} else if (LookupTable.IsNewRow (dr)) {
 					// Any other new row becomes an ordinary data row once it is edited.
 					dr [ColumnName.RowType] = RowType.Data;

@@ -115,6 +115,14 @@ namespace BeltaRex
 			}
 		}
 
+		// Mono's grid ends a cell's edit through Commit before it moves to another cell; the
+		// drop-down's pick is written then too, not once the next cell's editor takes the focus.
+		protected override bool Commit(CurrencyManager dataSource, int rowNum)
+		{
+			HideCombobox();
+			return base.Commit(dataSource, rowNum);
+		}
+
 		/// <summary>
 		/// DataGrid scroll event handler.
 		/// </summary>
@@ -371,10 +379,13 @@ namespace BeltaRex
 				{
                     // The data source is detached while a row is added and then reattached, so the
                     // grid shows the next blank new row.
+                    // Mono's grid, bound again, puts its current cell on the first row.
+                    DataGridCell cell = myGrid.CurrentCell;
                     myGrid.DataSource = null;
 				    lookup.AddNewRow();
 
                     myGrid.DataSource = lookup;
+                    myGrid.CurrentCell = cell;
                 }
                 else if (TagLookupTable.IsNewRow(row))
 					row[ColumnName.RowType] = RowType.Data;

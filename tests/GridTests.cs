@@ -61,6 +61,36 @@ namespace BeltaRex.Tests
 		}
 
 		[Theory, InlineData(false), InlineData(true)]
+		public void TabFromTheFilledEntryRowStaysOnIt(bool bTag)
+		{
+			using (Dlg d = new Dlg(bTag))
+			{
+				const string sAngle = "3.UpdatedAngle";
+				d.AddProperties(false, "Angle");
+				// A value picked in the entry row's drop-down, then Tab to the next column.
+				d.In.Focus();
+				d.In.CurrentCell = new DataGridCell(3, 0);
+				ComboBox box = (ComboBox)Ui.Get(Ui.Style(d.In, Ui.msDistance), "mComboBox");
+				box.SelectedIndex = 0;
+				Ui.Key(box, Keys.Tab);
+				Assert.Equal(new DataGridCell(3, 1), d.In.CurrentCell);
+				Box(d.In, sAngle).Text = "45";
+
+				// A value typed in the next entry row's last column, then Tab into the other grid.
+				d.In.CurrentCell = new DataGridCell(4, 1);
+				Box(d.In, sAngle).Text = "30";
+				Ui.Key(Box(d.In, sAngle), Keys.Tab);
+				Assert.Equal(new DataGridCell(4, 1), d.In.CurrentCell);
+				Assert.Equal(new DataGridCell(4, 0), d.Out.CurrentCell);
+				Box(d.Out, Ui.msSize).Text = "Huge";
+				d.In.Focus();
+				Assert.Equal(new[] { "1", "2.5", "4", "1", null, null, null, null }, Ui.Cells(d.In, Ui.msDistance));
+				Assert.Equal(new[] { null, null, null, "45", "30", null, null, null }, Ui.Cells(d.In, sAngle));
+				Assert.Equal(new[] { "Small", "Medium", "Large", null, "Huge", null, "Custom", null }, Ui.Cells(d.Out, Ui.msSize));
+			}
+		}
+
+		[Theory, InlineData(false), InlineData(true)]
 		public void DeleteKeyDeletesTheSelectedRows(bool bTag)
 		{
 			using (Dlg d = new Dlg(bTag))
