@@ -1065,6 +1065,10 @@ namespace BeltaRex
                 // by replacement, not moved in place.
                 table.GridColumnStyles.Clear();
                 table.GridColumnStyles.AddRange((DataGridColumnStyle[])styles.ToArray(typeof(DataGridColumnStyle)));
+
+                // Mono's grid painted the old order as the edit ended; opening the current cell's
+                // editor again, in the column now shown there, repaints it in the new order.
+                CurrentCell = CurrentCell;
             }
         }
         

@@ -1140,6 +1140,10 @@ namespace BeltaRex
                 // reinserted in place, because the collection offers no insert at an index.
                 dgTableStyle.GridColumnStyles.Clear();
                 dgTableStyle.GridColumnStyles.AddRange((DataGridColumnStyle[])styleList.ToArray(typeof(DataGridColumnStyle)));
+
+                // Mono's grid painted the old order as the edit ended; opening the current cell's
+                // editor again, in the column now shown there, repaints it in the new order.
+                this.CurrentCell = this.CurrentCell;
             }
         }
 

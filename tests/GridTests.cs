@@ -50,12 +50,18 @@ namespace BeltaRex.Tests
 				d.Out.Focus();
 				Assert.Equal(new[] { "2.5", "1", "1", null, null, null }, Ui.Cells(d.In, Ui.msDistance));
 
-				// A column dragged with a drop-down open.
+				// A column dragged with a drop-down open: the grid repaints in the new order, and the
+				// current cell's editor opens in the column now shown there.
 				d.AddProperties(false, "Count");
 				d.In.CurrentCell = new DataGridCell(1, 0);
 				box.DroppedDown = true;
+				bool bRepainted = false;
+				d.In.TableStyles[0].GridColumnStyles.CollectionChanged += delegate { bRepainted = false; };
+				d.In.Invalidated += (s, e) => bRepainted |= e.InvalidRect.Contains(d.In.ClientRectangle);
 				Ui.Call(d.In, "MoveColumn", 0, 1);
-				Assert.Empty(Ui.Editors(d.In));
+				Assert.True(bRepainted);
+				Assert.Single(Ui.Editors(d.In));
+				Assert.True(Box(d.In, Ui.msCount).Visible);
 				Assert.False(box.DroppedDown);
 			}
 		}
