@@ -444,10 +444,11 @@ namespace BeltaRex
                     {
                         DataGridColumnStyle c   = LastColumnStyle;
 						int nLastColumnWidth    = c.Width;
-                        // Widens the last column to fill the leftover width, less 4 pixels, and
-                        // never narrows it. For example, with Width 500, total 420 and last column
-                        // 100, it becomes 176.
-                        int nNewColumnWidth		= Math.Max(Width - nTotalWidth + nLastColumnWidth - 4, nLastColumnWidth);
+                        // Widens the last column to fill the leftover width, less the 4 pixels of
+                        // the border and 1 more (Mono's grid scrolls to a last column that reaches
+                        // the edge of its cells), and never narrows it. For example, with Width
+                        // 500, total 420 and last column 100, it becomes 175.
+                        int nNewColumnWidth		= Math.Max(Width - nTotalWidth + nLastColumnWidth - 5, nLastColumnWidth);
 
 						// Adds 10 pixels when the paired grid scrolls horizontally. This keeps
 						// both grids over width together so their scrollbars match.

@@ -509,7 +509,9 @@ namespace BeltaRex
                         {
                             DataGridColumnStyle lastCs = this.LastColumnStyle;
                             int nOldWidth = lastCs.Width;
-                            int nNewWidth = Math.Max((base.Width - nWidth) + nOldWidth - 4, nOldWidth);
+                            // Less the 4 pixels of the border and 1 more: Mono's grid scrolls to
+                            // a last column that reaches the edge of its cells.
+                            int nNewWidth = Math.Max((base.Width - nWidth) + nOldWidth - 5, nOldWidth);
                             // When the buddy grid shows a horizontal scrollbar, the column here is
                             // made 10 wider. That keeps this grid scrollable as well, so the two
                             // stay aligned.

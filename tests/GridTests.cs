@@ -71,7 +71,6 @@ namespace BeltaRex.Tests
 		{
 			using (Dlg d = new Dlg(bTag))
 			{
-				const string sAngle = "3.UpdatedAngle";
 				d.AddProperties(false, "Angle");
 				// A value picked in the entry row's drop-down, then Tab to the next column.
 				d.In.Focus();
@@ -80,19 +79,35 @@ namespace BeltaRex.Tests
 				box.SelectedIndex = 0;
 				Ui.Key(box, Keys.Tab);
 				Assert.Equal(new DataGridCell(3, 1), d.In.CurrentCell);
-				Box(d.In, sAngle).Text = "45";
+				Box(d.In, Ui.msAngle).Text = "45";
 
 				// A value typed in the next entry row's last column, then Tab into the other grid.
 				d.In.CurrentCell = new DataGridCell(4, 1);
-				Box(d.In, sAngle).Text = "30";
-				Ui.Key(Box(d.In, sAngle), Keys.Tab);
+				Box(d.In, Ui.msAngle).Text = "30";
+				Ui.Key(Box(d.In, Ui.msAngle), Keys.Tab);
 				Assert.Equal(new DataGridCell(4, 1), d.In.CurrentCell);
 				Assert.Equal(new DataGridCell(4, 0), d.Out.CurrentCell);
 				Box(d.Out, Ui.msSize).Text = "Huge";
 				d.In.Focus();
 				Assert.Equal(new[] { "1", "2.5", "4", "1", null, null, null, null }, Ui.Cells(d.In, Ui.msDistance));
-				Assert.Equal(new[] { null, null, null, "45", "30", null, null, null }, Ui.Cells(d.In, sAngle));
+				Assert.Equal(new[] { null, null, null, "45", "30", null, null, null }, Ui.Cells(d.In, Ui.msAngle));
 				Assert.Equal(new[] { "Small", "Medium", "Large", null, "Huge", null, "Custom", null }, Ui.Cells(d.Out, Ui.msSize));
+			}
+		}
+
+		[Theory, InlineData(false), InlineData(true)]
+		public void WidenedLastColumnScrollsNothing(bool bTag)
+		{
+			using (Dlg d = new Dlg(bTag))
+			{
+				// A value typed in Angle, widened to the grid's edge, then Down.
+				d.AddProperties(false, "Angle");
+				Ui.Click(d.In, Ui.At(d.In, 0, 1));
+				Box(d.In, Ui.msAngle).Text = "30";
+				Ui.Key(Box(d.In, Ui.msAngle), Keys.Down);
+				Assert.Equal(0, d.In.FirstVisibleColumn);
+				Assert.False(((ScrollBar)Ui.Call(d.In, "get_HorizScrollBar")).Visible);
+				Assert.Equal("30", Ui.Cells(d.In, Ui.msAngle)[0]);
 			}
 		}
 

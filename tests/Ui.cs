@@ -19,6 +19,7 @@ namespace BeltaRex.Tests
 	internal static class Ui
 	{
 		public const string msDistance = "2.UpdatedDistance";
+		public const string msAngle = "3.UpdatedAngle";
 		public const string msFlip = "4.UpdatedFlip";
 		public const string msCount = "5.UpdatedCount";
 		public const string msSize = "6.UpdatedSize";
