@@ -20,6 +20,7 @@ namespace BeltaRex
         private const int CaptionHeightOffset                   = 6;
         private const int ColumnHeaderHeightOffset              = 8;
         private const int WM_KEYDOWN                            = 0x0100;
+        private const int WM_CHAR                               = 0x0102;
         private const int WM_SYSKEYDOWN                         = 0x0104;
         private const int SRCCOPY                               = 0x00CC0020;
         private bool mbContextMenuShown                         = false;
@@ -1387,6 +1388,16 @@ namespace BeltaRex
 			}
 
 			return base.ProcessCmdKey(ref msg, keys);
+        }
+
+        // Mono hands the Tab key's character to the cell editor that the key has just left; taken
+        // as typing, it would write that editor's old text over the next row edited in its column.
+        protected override bool ProcessKeyPreview(ref System.Windows.Forms.Message m)
+        {
+			if(m.Msg == WM_CHAR && (int)m.WParam == (int)Keys.Tab)
+				return true;
+
+			return base.ProcessKeyPreview(ref m);
         }
 
 		protected void RemoveNonDataRows(ArrayList rows)

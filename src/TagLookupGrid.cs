@@ -61,6 +61,7 @@ namespace BeltaRex
         private static int mnInvertibleRowHeight = new CheckBox().Height + 1;
         private string msSortColumn = "";
         private const int WM_KEYDOWN = 256;
+        private const int WM_CHAR = 258;
         private const int WM_SYSKEYDOWN = 260;
         private System.ComponentModel.IContainer components = null;
         #endregion
@@ -1465,6 +1466,17 @@ namespace BeltaRex
                 }
             }
             return base.ProcessCmdKey(ref msg, keys);
+        }
+
+        // Mono hands the Tab key's character to the cell editor that the key has just left; taken
+        // as typing, it would write that editor's old text over the next row edited in its column.
+        protected override bool ProcessKeyPreview(ref Message m)
+        {
+            if ((m.Msg == WM_CHAR) && ((int)m.WParam == (int)Keys.Tab))
+            {
+                return true;
+            }
+            return base.ProcessKeyPreview(ref m);
         }
 
         protected void RemoveNonDataRows(ArrayList rows)

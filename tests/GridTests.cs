@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 
@@ -92,6 +93,26 @@ namespace BeltaRex.Tests
 				Assert.Equal(new[] { "1", "2.5", "4", "1", null, null, null, null }, Ui.Cells(d.In, Ui.msDistance));
 				Assert.Equal(new[] { null, null, null, "45", "30", null, null, null }, Ui.Cells(d.In, Ui.msAngle));
 				Assert.Equal(new[] { "Small", "Medium", "Large", null, "Huge", null, "Custom", null }, Ui.Cells(d.Out, Ui.msSize));
+			}
+		}
+
+		[Theory, InlineData(false), InlineData(true)]
+		public void TabLeavesTheNextEditInItsColumnAlone(bool bTag)
+		{
+			using (Dlg d = new Dlg(bTag))
+			{
+				// A value typed in Size, Tab to Finish, a value typed there, then the Size cell of row 3.
+				d.AddProperties(true, "Finish");
+				d.Out.Focus();
+				Ui.Click(d.Out, Ui.At(d.Out, 0, 0));
+				Box(d.Out, Ui.msSize).Text = "Big";
+				Ui.Key(Box(d.Out, Ui.msSize), Keys.Tab);
+				Box(d.Out, Ui.msFinish).Text = "Matte";
+				Ui.Click(d.Out, Ui.At(d.Out, 2, 0));
+				Assert.Equal("Large", Box(d.Out, Ui.msSize).Text);
+				Ui.Click(d.Out, Ui.At(d.Out, 1, 1));
+				Assert.Equal(new[] { "Big", "Medium", "Large" }, Ui.Cells(d.Out, Ui.msSize).Take(3));
+				Assert.Equal(new[] { "Matte", null, null }, Ui.Cells(d.Out, Ui.msFinish).Take(3));
 			}
 		}
 

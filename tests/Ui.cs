@@ -200,7 +200,8 @@ namespace BeltaRex.Tests
 
 		/// <summary>
 		/// Presses a key on the control as the message loop of a modal dialog delivers it: preprocessed
-		/// (ProcessCmdKey), then dispatched. Mono's Application.DoEvents dispatches without preprocessing.
+		/// (ProcessCmdKey), then dispatched, and a Tab's character then goes to c, where the key came.
+		/// Mono's Application.DoEvents dispatches without preprocessing.
 		/// </summary>
 		public static void Key(Control c, Keys key)
 		{
@@ -208,6 +209,10 @@ namespace BeltaRex.Tests
 			if (c.PreProcessControlMessage(ref down) != PreProcessControlState.MessageProcessed)
 			{
 				Post(c, 0x100, (int)key, 1);
+				if (key == Keys.Tab)
+				{
+					Post(c, 0x102, '\t', 1);
+				}
 			}
 		}
 
