@@ -1456,6 +1456,19 @@ namespace BeltaRex
                 mBuddyGrid.ResetSelection();
         }
 
+        // Mono's grid scrolls a row below the rows it shows only into the row shown in part at
+        // their foot, so both grids scroll on here until the row is shown whole.
+        public void ScrollRowIntoView(int theRow)
+        {
+            int nFirstRow = theRow + 2 - VisibleRowCount;
+            if(VertScrollBar.Value < nFirstRow)
+            {
+                ScrollToRow(nFirstRow);
+                if(mBuddyGrid != null)
+                    mBuddyGrid.ScrollToRow(nFirstRow);
+            }
+        }
+
         public void ScrollToRow(int theRow)
         {
             if(DataSource != null)

@@ -285,6 +285,8 @@ namespace BeltaRex
 					t.AddNewRow ();
 					dg.DataSource = t;
 					dg.CurrentCell = theCell;
+					// Return moves the current cell on to the new entry row.
+					dg.ScrollRowIntoView (rowNum + 1);
 				} else if (LookupTable.IsNewRow (dr)) {
 					// Any other new row becomes an ordinary data row once it is edited.
 					dr [ColumnName.RowType] = RowType.Data;

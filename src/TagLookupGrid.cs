@@ -1540,6 +1540,21 @@ namespace BeltaRex
             }
         }
 
+        // Mono's grid scrolls a row below the rows it shows only into the row shown in part at
+        // their foot, so both grids scroll on here until the row is shown whole.
+        public void ScrollRowIntoView(int theRow)
+        {
+            int nFirstRow = theRow + 2 - this.VisibleRowCount;
+            if (this.VertScrollBar.Value < nFirstRow)
+            {
+                this.ScrollToRow(nFirstRow);
+                if (this.mBuddyGrid != null)
+                {
+                    this.mBuddyGrid.ScrollToRow(nFirstRow);
+                }
+            }
+        }
+
         public void ScrollToRow(int theRow)
         {
             if (base.DataSource != null)

@@ -386,6 +386,8 @@ namespace BeltaRex
 
                     myGrid.DataSource = lookup;
                     myGrid.CurrentCell = cell;
+                    // Return moves the current cell on to the new entry row.
+                    myGrid.ScrollRowIntoView(rowNum + 1);
                 }
                 else if (TagLookupTable.IsNewRow(row))
 					row[ColumnName.RowType] = RowType.Data;

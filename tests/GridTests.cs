@@ -117,6 +117,28 @@ namespace BeltaRex.Tests
 		}
 
 		[Theory, InlineData(false), InlineData(true)]
+		public void ReturnShowsTheNewEntryRow(bool bTag)
+		{
+			using (Dlg d = new Dlg(bTag))
+			{
+				// 20 values typed into the entry row, each ended by Return: the editor of the new
+				// entry row lies within the grid, and both grids show the same rows.
+				d.Out.Focus();
+				Ui.Click(d.Out, Ui.At(d.Out, 3, 0));
+				for (int i = 0; i < 20; i++)
+				{
+					Ui.Type(Box(d.Out, Ui.msSize), "S" + i);
+					Ui.Key(Box(d.Out, Ui.msSize), Keys.Return);
+					Assert.Equal(new DataGridCell(4 + i, 0), d.Out.CurrentCell);
+					Assert.True(Box(d.Out, Ui.msSize).Visible);
+					Assert.InRange(Box(d.Out, Ui.msSize).Bottom, 0, d.Out.ClientSize.Height);
+					Assert.Equal(((ScrollBar)Ui.Call(d.Out, "get_VertScrollBar")).Value, ((ScrollBar)Ui.Call(d.In, "get_VertScrollBar")).Value);
+				}
+				Assert.Equal(Enumerable.Range(0, 20).Select(i => "S" + i), Ui.Cells(d.Out, Ui.msSize).Skip(3).Take(20));
+			}
+		}
+
+		[Theory, InlineData(false), InlineData(true)]
 		public void WidenedLastColumnScrollsNothing(bool bTag)
 		{
 			using (Dlg d = new Dlg(bTag))

@@ -216,6 +216,15 @@ namespace BeltaRex.Tests
 			}
 		}
 
+		/// <summary>Types the text into the control as the keyboard's characters reach it.</summary>
+		public static void Type(Control c, string sText)
+		{
+			foreach (char ch in sText)
+			{
+				Post(c, 0x102, ch, 1);
+			}
+		}
+
 		/// <summary>Clicks a point (client) of the control: on the child shown there, if any.</summary>
 		public static void Click(Control c, Point p)
 		{
