@@ -27,6 +27,8 @@ namespace BeltaRex.Example
 			ObjectId actionId = BuildBlock(bTag);
 			Form form = bTag ? (Form)new TLookupTableForm(actionId) : new BLookupTableForm(actionId);
 			Console.WriteLine("Dialog result: " + ZwSoft.ZwCAD.ApplicationServices.Application.ShowModalDialog(form));
+			// Disposed here, as a host does; Mono's finalizer would dispose it once the display is gone.
+			form.Dispose();
 			Print(actionId);
 			return 0;
 		}
