@@ -95,6 +95,11 @@ namespace BeltaRex
 
 		private void DataGrid_Scroll (Object sender, EventArgs e)
 		{
+			// Mono leaves the focus in a drop-down it hides, where keys and the wheel would change
+			// the pick unseen; the grid takes the focus, and the drop-down's Leave ends its edit.
+			if (mComboBox.Focused) {
+				DataGridTableStyle.DataGrid.Focus ();
+			}
 			mComboBox.Hide ();
 		}
 

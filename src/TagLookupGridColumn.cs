@@ -130,6 +130,10 @@ namespace BeltaRex
 		/// <param name="e"></param>
 		private void DataGrid_Scroll(object sender, EventArgs e)
 		{
+			// Mono leaves the focus in a drop-down it hides, where keys and the wheel would change
+			// the pick unseen; the grid takes the focus, and the drop-down's Leave ends its edit.
+			if (mComboBox.Focused)
+				DataGridTableStyle.DataGrid.Focus();
 			// hide ComboBox
 			mComboBox.Hide();
 		}

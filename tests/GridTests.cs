@@ -16,6 +16,11 @@ namespace BeltaRex.Tests
 			return ((DataGridTextBoxColumn)Ui.Style(g, sColumn)).TextBox;
 		}
 
+		static Control Focused(Control c)
+		{
+			return c.Focused ? c : c.Controls.Cast<Control>().Select(Focused).FirstOrDefault(f => f != null);
+		}
+
 		[Theory, InlineData(false), InlineData(true)]
 		public void TableChangesEndTheEdit(bool bTag)
 		{
@@ -135,6 +140,28 @@ namespace BeltaRex.Tests
 					Assert.Equal(((ScrollBar)Ui.Call(d.Out, "get_VertScrollBar")).Value, ((ScrollBar)Ui.Call(d.In, "get_VertScrollBar")).Value);
 				}
 				Assert.Equal(Enumerable.Range(0, 20).Select(i => "S" + i), Ui.Cells(d.Out, Ui.msSize).Skip(3).Take(20));
+			}
+		}
+
+		[Theory, InlineData(false), InlineData(true)]
+		public void ScrollLeavesTheKeysToNoHiddenEditor(bool bTag)
+		{
+			using (Dlg d = new Dlg(bTag))
+			{
+				// 15 rows added, the Size cell of row 8 clicked, a wheel notch up, then 4 typed where
+				// the focus is, and the focus moved on.
+				for (int i = 0; i < 15; i++)
+				{
+					Ui.Put(d.Out, Ui.msSize, 3 + i, "S" + i);
+				}
+				d.Out.Focus();
+				Ui.Click(d.Out, Ui.At(d.Out, 8, 0));
+				Ui.Wheel(d.Out, 1);
+				Control focused = Focused(d.mForm);
+				Assert.True(focused.Visible);
+				Ui.Type(focused, "4");
+				d.mForm.SelectNextControl(focused, true, true, true, true);
+				Assert.Null(Ui.Cells(d.In, Ui.msDistance)[8]);
 			}
 		}
 

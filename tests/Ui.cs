@@ -225,6 +225,12 @@ namespace BeltaRex.Tests
 			}
 		}
 
+		/// <summary>Turns the mouse wheel over the control, up for positive notches.</summary>
+		public static void Wheel(Control c, int nNotches)
+		{
+			Post(c, 0x20A, nNotches * 120 << 16, 0);
+		}
+
 		/// <summary>Clicks a point (client) of the control: on the child shown there, if any.</summary>
 		public static void Click(Control c, Point p)
 		{
