@@ -293,34 +293,36 @@ namespace BeltaRex
 				string sKey = Util.GetProfileKey() + "\\" + RegistryKeys.Dialogs + "\\" + msRegistryKeyName;
 				// Null on first use, when nothing has been saved yet. The designer size and widths
 				// then stay.
-				RegistryKey settingsKey = Registry.CurrentUser.OpenSubKey(sKey);
-				if(settingsKey != null)
+				using(RegistryKey settingsKey = Registry.CurrentUser.OpenSubKey(sKey))
 				{
-					string sValue;
-					// Load the dialog size/location.
-					sValue = (string)settingsKey.GetValue(RegistryKeys.DialogRectangle, "");
-					// This returns an empty result.  We want to use the default in this case.
-					if(sValue != null &&
-						sValue != "")
+					if(settingsKey != null)
 					{
-						// Stored as "left,top,width,height", e.g. "100,80,438,500". Any other part
-						// count leaves the bounds untouched.
-						string[] sCoords = sValue.Split(new char[]{','});
-						if(sCoords.Length == 4)
+						string sValue;
+						// Load the dialog size/location.
+						sValue = (string)settingsKey.GetValue(RegistryKeys.DialogRectangle, "");
+						// This returns an empty result.  We want to use the default in this case.
+						if(sValue != null &&
+							sValue != "")
 						{
-							DesktopBounds = new Rectangle(
-								Convert.ToInt32(sCoords[0]), 
-								Convert.ToInt32(sCoords[1]), 
-								Convert.ToInt32(sCoords[2]),
-								Convert.ToInt32(sCoords[3]));
+							// Stored as "left,top,width,height", e.g. "100,80,438,500". Any other part
+							// count leaves the bounds untouched.
+							string[] sCoords = sValue.Split(new char[]{','});
+							if(sCoords.Length == 4)
+							{
+								DesktopBounds = new Rectangle(
+									Convert.ToInt32(sCoords[0]), 
+									Convert.ToInt32(sCoords[1]), 
+									Convert.ToInt32(sCoords[2]),
+									Convert.ToInt32(sCoords[3]));
+							}
 						}
-					}
 
-					// Load the column widths.
-					sValue = (string)settingsKey.GetValue(RegistryKeys.ColumnWidths, "");
-					if(sValue.Length > 0) 
-					{
-						SetColumnWidths(sValue);
+						// Load the column widths.
+						sValue = (string)settingsKey.GetValue(RegistryKeys.ColumnWidths, "");
+						if(sValue.Length > 0) 
+						{
+							SetColumnWidths(sValue);
+						}
 					}
 				}
 			}
@@ -336,14 +338,15 @@ namespace BeltaRex
 			{
 				string sKey = Util.GetProfileKey() + "\\" + RegistryKeys.Dialogs + "\\" + msRegistryKeyName;
 				// Opens the key, or creates it when it is missing.
-				RegistryKey settingsKey = Registry.CurrentUser.CreateSubKey(sKey);
-
-				// Save the position/size.
-				string sValue = string.Format("{0},{1},{2},{3}", DesktopBounds.Left, DesktopBounds.Top, DesktopBounds.Width, DesktopBounds.Height);
-				settingsKey.SetValue(RegistryKeys.DialogRectangle, sValue);
-                settingsKey.SetValue(RegistryKeys.ColumnWidths, GetColumnWidths());
-				// Updated only on OK, so cancelling does not change the remembered choice.
-				mnLastSel = radioButton_LookupProp.Checked ? 1 : 0;
+				using(RegistryKey settingsKey = Registry.CurrentUser.CreateSubKey(sKey))
+				{
+					// Save the position/size.
+					string sValue = string.Format("{0},{1},{2},{3}", DesktopBounds.Left, DesktopBounds.Top, DesktopBounds.Width, DesktopBounds.Height);
+					settingsKey.SetValue(RegistryKeys.DialogRectangle, sValue);
+                    settingsKey.SetValue(RegistryKeys.ColumnWidths, GetColumnWidths());
+					// Updated only on OK, so cancelling does not change the remembered choice.
+					mnLastSel = radioButton_LookupProp.Checked ? 1 : 0;
+				}
 			}
 			catch (System.Security.SecurityException)
 			{

@@ -213,14 +213,16 @@ namespace BeltaRex
 
         private void button_AddProp_Click(object sender, System.EventArgs e)
         {
-            AddPropForm dlg = new AddPropForm(mLookupTable);
-            // Columns are added only on OK. Both grids share mLookupTable, so both must refresh
-            // their columns.
-            if (DialogResult.OK == ZwSoft.ZwCAD.ApplicationServices.Application.ShowModalDialog(dlg))
+            using (AddPropForm dlg = new AddPropForm(mLookupTable))
             {
-                mLookupTable.AddColumns(dlg.Columns);
-                InputGrid.UpdateColumns();
-                OutputGrid.UpdateColumns();
+                // Columns are added only on OK. Both grids share mLookupTable, so both must refresh
+                // their columns.
+                if (DialogResult.OK == ZwSoft.ZwCAD.ApplicationServices.Application.ShowModalDialog(dlg))
+                {
+                    mLookupTable.AddColumns(dlg.Columns);
+                    InputGrid.UpdateColumns();
+                    OutputGrid.UpdateColumns();
+                }
             }
         }
 
@@ -277,40 +279,42 @@ namespace BeltaRex
             try
             {
                 string key = Util.GetProfileKey() + "\\" + RegistryKeys.Dialogs + "\\" + msRegistryKeyName; 
-                Microsoft.Win32.RegistryKey cuKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(key);
-                if (cuKey != null)
+                using (Microsoft.Win32.RegistryKey cuKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(key))
                 {
-                    // restore dialog size and position
-                    string sRectangle = (string)cuKey.GetValue(RegistryKeys.DialogRectangle, "");
-                    // SaveSettings writes "left,top,width,height", for example "100,80,737,463". A
-                    // value that does not have exactly four parts is ignored.
-                    if (sRectangle != null && sRectangle != "")
+                    if (cuKey != null)
                     {
-                        string[] coords = sRectangle.Split(',');
-                        if (coords.Length == 4)
+                        // restore dialog size and position
+                        string sRectangle = (string)cuKey.GetValue(RegistryKeys.DialogRectangle, "");
+                        // SaveSettings writes "left,top,width,height", for example "100,80,737,463". A
+                        // value that does not have exactly four parts is ignored.
+                        if (sRectangle != null && sRectangle != "")
                         {
-                            this.DesktopBounds = new System.Drawing.Rectangle(Convert.ToInt32(coords[0]),
-                                                                              Convert.ToInt32(coords[1]),
-                                                                              Convert.ToInt32(coords[2]),
-                                                                              Convert.ToInt32(coords[3]));
+                            string[] coords = sRectangle.Split(',');
+                            if (coords.Length == 4)
+                            {
+                                this.DesktopBounds = new System.Drawing.Rectangle(Convert.ToInt32(coords[0]),
+                                                                                  Convert.ToInt32(coords[1]),
+                                                                                  Convert.ToInt32(coords[2]),
+                                                                                  Convert.ToInt32(coords[3]));
+                            }
                         }
-                    }
-                    // restore data grid widths
-                    int iWidth = (int)cuKey.GetValue(RegistryKeys.InputGridWidth, 0);
-                    // A saved width is used only if it is positive and under 90% of the form
-                    // width. With a width of 737 the limit is 663.3, so 663 is kept and 664 is
-                    // ignored. The default 0 skips it.
-                    if (iWidth > 0 && iWidth < (this.Width - (0.1 * this.Width)))
-                        InputGrid.Width = iWidth;
+                        // restore data grid widths
+                        int iWidth = (int)cuKey.GetValue(RegistryKeys.InputGridWidth, 0);
+                        // A saved width is used only if it is positive and under 90% of the form
+                        // width. With a width of 737 the limit is 663.3, so 663 is kept and 664 is
+                        // ignored. The default 0 skips it.
+                        if (iWidth > 0 && iWidth < (this.Width - (0.1 * this.Width)))
+                            InputGrid.Width = iWidth;
 
-                    string columnWidths = (string)cuKey.GetValue(RegistryKeys.InputGridColumnWidths, "");
-                    // An empty string means no widths were saved, so the grid keeps its default
-                    // widths.
-                    if (columnWidths.Length > 0)
-                        InputGrid.SetColumnWidths(columnWidths);
-                    columnWidths = (string)cuKey.GetValue(RegistryKeys.OutputGridColumnWidths, "");
-                    if (columnWidths.Length > 0)
-                        OutputGrid.SetColumnWidths(columnWidths);
+                        string columnWidths = (string)cuKey.GetValue(RegistryKeys.InputGridColumnWidths, "");
+                        // An empty string means no widths were saved, so the grid keeps its default
+                        // widths.
+                        if (columnWidths.Length > 0)
+                            InputGrid.SetColumnWidths(columnWidths);
+                        columnWidths = (string)cuKey.GetValue(RegistryKeys.OutputGridColumnWidths, "");
+                        if (columnWidths.Length > 0)
+                            OutputGrid.SetColumnWidths(columnWidths);
+                    }
                 }
             }
             catch (System.Security.SecurityException)
@@ -325,21 +329,22 @@ namespace BeltaRex
             {
                 string key = Util.GetProfileKey() + "\\" + RegistryKeys.Dialogs + "\\" + msRegistryKeyName;
                 // CreateSubKey opens the key or creates it the first time settings are saved.
-                Microsoft.Win32.RegistryKey cuKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(key);
+                using (Microsoft.Win32.RegistryKey cuKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(key))
+                {
+                    // save dialog size and position
+                    string dlgPos = string.Format("{0},{1},{2},{3}",
+                                                  this.DesktopBounds.Left,this.DesktopBounds.Top,
+                                                  this.DesktopBounds.Width,this.DesktopBounds.Height);
+                    cuKey.SetValue(RegistryKeys.DialogRectangle, dlgPos);
 
-                // save dialog size and position
-                string dlgPos = string.Format("{0},{1},{2},{3}",
-                                              this.DesktopBounds.Left,this.DesktopBounds.Top,
-                                              this.DesktopBounds.Width,this.DesktopBounds.Height);
-                cuKey.SetValue(RegistryKeys.DialogRectangle, dlgPos);
+                    // save data grid widths
+                    cuKey.SetValue(RegistryKeys.InputGridWidth, InputGrid.Width);
 
-                // save data grid widths
-                cuKey.SetValue(RegistryKeys.InputGridWidth, InputGrid.Width);
-
-                // These strings go back into SetColumnWidths on the next Load, so both methods
-                // must use the same format.
-                cuKey.SetValue(RegistryKeys.InputGridColumnWidths, InputGrid.GetColumnWidths());
-                cuKey.SetValue(RegistryKeys.OutputGridColumnWidths, OutputGrid.GetColumnWidths());
+                    // These strings go back into SetColumnWidths on the next Load, so both methods
+                    // must use the same format.
+                    cuKey.SetValue(RegistryKeys.InputGridColumnWidths, InputGrid.GetColumnWidths());
+                    cuKey.SetValue(RegistryKeys.OutputGridColumnWidths, OutputGrid.GetColumnWidths());
+                }
             }
             catch (System.Security.SecurityException)
             {

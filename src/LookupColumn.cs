@@ -24,6 +24,8 @@ namespace BeltaRex
 			mnColumnType = ColumnType.Private;
 			mbVisible = false;
 			mbInvertibleEnabled = true;
+			// A private column has no value set.
+			mConstraint = new Constraint();
 		}
 
 		/// <include file='cspud_doc.xml' path='blockspud/membertypes[@category="9"]/membertype[@membertype="class"]/class[@class="LookupColumn"]/constructor[position="3"]/doc/*' />
@@ -201,7 +203,7 @@ namespace BeltaRex
 			string sConnectionName;
 			BlockFlipParameter bf;
 
-            CultureInfo sOldCult;
+            CultureInfo sOldCult = Thread.CurrentThread.CurrentCulture;
 			string sStateLabel = String.Empty;
 
 			try
@@ -236,7 +238,8 @@ namespace BeltaRex
                                     bf = bp as BlockFlipParameter;
                                     // Value-set entries are turned to text under the invariant
                                     // culture so the stored strings use "." decimals whatever the
-                                    // user's locale. The old culture is restored after the loop.
+                                    // user's locale. The old culture is restored after the loop,
+                                    // and below when the loop fails.
                                     sOldCult = Thread.CurrentThread.CurrentCulture;
                                     Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
                                     foreach (object obj in mPropertyDesc.ValueSetValues)
@@ -285,6 +288,10 @@ namespace BeltaRex
 				// is being connected. Ignore it.
 				mnColumnType = ColumnType.Invalid;
 				mbVisible = false;
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = sOldCult;
 			}
 		}
 

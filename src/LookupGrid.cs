@@ -453,7 +453,7 @@ namespace BeltaRex
 
 						// Adds 10 pixels when the paired grid scrolls horizontally. This keeps
 						// both grids over width together so their scrollbars match.
-						if(mBuddyGrid.IsHorizScrollRequired())
+						if(mBuddyGrid != null && mBuddyGrid.IsHorizScrollRequired())
 							nNewColumnWidth += 10;
 
 						if(c.Width != nNewColumnWidth)
@@ -479,9 +479,12 @@ namespace BeltaRex
 			{
                 // Measures the caption with a Graphics on the window handle and adds a fixed
                 // offset; it returns 0 if measuring raises SecurityException.
-                SizeF theSize   = Graphics.FromHwnd(Handle).MeasureString(CaptionText, CaptionFont);
-                Size sz         = theSize.ToSize();
-                return sz.Height + CaptionHeightOffset;
+                using(Graphics theGraphics = Graphics.FromHwnd(Handle))
+                {
+                    SizeF theSize   = theGraphics.MeasureString(CaptionText, CaptionFont);
+                    Size sz         = theSize.ToSize();
+                    return sz.Height + CaptionHeightOffset;
+                }
             }
 			catch(System.Security.SecurityException)
 			{
@@ -527,7 +530,7 @@ namespace BeltaRex
             DataGridTableStyle table = (DataGridTableStyle)TableStyles[0];
 
             if(!table.GridColumnStyles.Contains(columnName))
-                throw new ArgumentException(columnName, "Column Name - " + columnName + " does not exists.");
+                throw new ArgumentException("Column Name - " + columnName + " does not exists.", "columnName");
 
             return ((DataGridColumnStyle)table.GridColumnStyles[columnName]).Width;
         }
@@ -690,7 +693,7 @@ namespace BeltaRex
 					}
 				}
 				else
-					theCellTextWidth			= Convert.ToInt32(Math.Ceiling(theGraphics.MeasureString(theStyle.HeaderText, Font).Width));
+					theCellTextWidth			= Convert.ToInt32(Math.Ceiling(theGraphics.MeasureString(theStyle.HeaderText, HeaderFont).Width));
 
 				// Adds a fixed 10 pixels of padding to the widest measured text. Cell measuring
 				// starts from a 10-pixel minimum and covers every table row, not only rows in the
@@ -1701,10 +1704,6 @@ namespace BeltaRex
 					{
 						HorizScrollBarVisible			= true;
 						mBuddyGrid.HorizScrollBarVisible	= true;
-                        
-                        // The guard is lifted only after showing. After hiding it stays set, so
-                        // later calls do nothing.
-                        mbUpdatingScrollbars = false;
 					}
 
 					else
@@ -1712,6 +1711,9 @@ namespace BeltaRex
 						HorizScrollBarVisible			= false;
 						mBuddyGrid.HorizScrollBarVisible	= false;
 					}
+
+					// The guard is lifted once both bars are shown or hidden.
+					mbUpdatingScrollbars = false;
 				}
 			}
 		}
@@ -1732,7 +1734,11 @@ namespace BeltaRex
         {
 			// The height comes from the control's Name measured in the header font, plus an
 			// 8-pixel offset.
-			get { return Graphics.FromHwnd(Handle).MeasureString(Name, HeaderFont).ToSize().Height + ColumnHeaderHeightOffset; }
+			get
+			{
+				using(Graphics theGraphics = Graphics.FromHwnd(Handle))
+					return theGraphics.MeasureString(Name, HeaderFont).ToSize().Height + ColumnHeaderHeightOffset;
+			}
         }
 
         public bool ContextMenuShown

@@ -41,46 +41,48 @@ namespace BeltaRex
 			if (!mbLeavingCombobox) {
 				mbLeavingCombobox = true;
 
-				if (mCM != null && mnCurrentRow >= 0) {
+				try {
+					if (mCM != null && mnCurrentRow >= 0) {
 
-					if (mComboBox.SelectedItem != null) {
-						if (mbInvertibleCell) {
-							ConstraintValue inVal = (ConstraintValue)(mComboBox.SelectedItem);
-							if (inVal != null) {
-								// Invertible rows write no cell value; the choice sets the column
-								// descriptor's IsInvertible flag.
-								mLookupColumn.LookupColumnDescriptor.IsInvertible = (bool)(inVal.Value);
+						if (mComboBox.SelectedItem != null) {
+							if (mbInvertibleCell) {
+								ConstraintValue inVal = (ConstraintValue)(mComboBox.SelectedItem);
+								if (inVal != null) {
+									// Invertible rows write no cell value; the choice sets the column
+									// descriptor's IsInvertible flag.
+									mLookupColumn.LookupColumnDescriptor.IsInvertible = (bool)(inVal.Value);
+								}
+							} else {
+								ConstraintValue inVal = (ConstraintValue)(mComboBox.SelectedItem);
+								// Only writes when the chosen label differs from the text box's. It
+								// passes the display name because SetColumnValueAtRow converts display
+								// values back to stored values.
+								if (inVal != null && inVal.DisplayName != TextBox.Text) {
+									SetColumnValueAtRow (mCM, mnCurrentRow, inVal.DisplayName);
+								}
 							}
-						} else {
-							ConstraintValue inVal = (ConstraintValue)(mComboBox.SelectedItem);
-							// Only writes when the chosen value differs from the text box. It
-							// passes the display name because SetColumnValueAtRow converts display
-							// values back to stored values.
-							if (inVal != null && inVal.Value.ToString () != TextBox.Text) {
-								SetColumnValueAtRow (mCM, mnCurrentRow, inVal.DisplayName);
-							}
+
+							this.Invalidate ();
 						}
-
-						this.Invalidate ();
 					}
 
+					LookupGrid dg = (LookupGrid)(DataGridTableStyle.DataGrid);
+
+					dg.IgnoreLayout = true;
+
+					mComboBox.Hide ();
+
+					dg.IgnoreLayout = false;
+
+					DataGridTableStyle.DataGrid.Scroll -= DataGrid_Scroll;
+
+					// The drop-down was the cell's editor, so the edit ends with it; a text box left
+					// open under it would write its old text over the value picked here once clicked.
+					if (TextBox.Visible) {
+						dg.EndEdit (this, dg.CurrentCell.RowNumber, true);
+					}
+				} finally {
 					mbLeavingCombobox = false;
-				}
-
-				LookupGrid dg = (LookupGrid)(DataGridTableStyle.DataGrid);
-
-				dg.IgnoreLayout = true;
-
-				mComboBox.Hide ();
-
-				dg.IgnoreLayout = false;
-
-				DataGridTableStyle.DataGrid.Scroll -= DataGrid_Scroll;
-
-				// The drop-down was the cell's editor, so the edit ends with it; a text box left
-				// open under it would write its old text over the value picked here once clicked.
-				if (TextBox.Visible) {
-					dg.EndEdit (this, dg.CurrentCell.RowNumber, true);
 				}
 			}
 		}
@@ -128,6 +130,8 @@ namespace BeltaRex
 					mnCurrentRow = rowNum;
 					mCM = source;
 
+					// Removed first, so that one Leave removes it however many edits added it.
+					dg.Scroll -= new System.EventHandler (DataGrid_Scroll);
 					dg.Scroll += new System.EventHandler (DataGrid_Scroll);
 
 					editor.Parent = TextBox.Parent;
@@ -218,10 +222,12 @@ namespace BeltaRex
 		}
 		protected override void Paint (Graphics g, Rectangle bounds, CurrencyManager source, Int32 rowNum, Brush backBrush, Brush foreBrush, Boolean alignToRight)
 		{
+			Brush ownBackBrush = null;
+			Brush ownForeBrush = null;
 			if (mbSelected) {
 				LookupGrid o = (LookupGrid)(DataGridTableStyle.DataGrid);
-				backBrush = new SolidBrush (o.SelectionBackColor);
-				foreBrush = new SolidBrush (o.SelectionForeColor);
+				backBrush = ownBackBrush = new SolidBrush (o.SelectionBackColor);
+				foreBrush = ownForeBrush = new SolidBrush (o.SelectionForeColor);
 			} else {
 				DataView cs = (DataView)(source.List);
 				LookupGrid dg = (LookupGrid)(base.DataGridTableStyle.DataGrid);
@@ -229,11 +235,16 @@ namespace BeltaRex
 				DataRow dr = cs [rowNum].Row;
 				// Greyed only in output grids when invertible output is disabled for the column.
 				if (dg.Output && !mLookupColumn.InvertibleEnabled && LookupTable.IsInvertibleRow (dr)) {
-					foreBrush = new SolidBrush (SystemColors.GrayText);
+					foreBrush = SystemBrushes.GrayText;
 				}
 			}
 
 			base.Paint (g, bounds, source, rowNum, backBrush, foreBrush, alignToRight);
+			// The brushes made here for this cell are freed once it is painted.
+			if (ownBackBrush != null) {
+				ownBackBrush.Dispose ();
+				ownForeBrush.Dispose ();
+			}
 		}
 
 		public void Reset ()
@@ -246,11 +257,11 @@ namespace BeltaRex
 
 		protected override void SetColumnValueAtRow (CurrencyManager source, int rowNum, object value)
 		{
-			try {
-				LookupGrid dg = (LookupGrid)(base.DataGridTableStyle.DataGrid);
+			LookupGrid dg = (LookupGrid)(base.DataGridTableStyle.DataGrid);
 
+			try {
 				// Scroll handling is suppressed on both grids while the position moves, and
-				// re-enabled at the end.
+				// re-enabled at the end, even when the write fails.
 				dg.IgnoreScroll = true;
 
 				if (dg.BuddyGrid != null) {
@@ -304,14 +315,14 @@ namespace BeltaRex
 					}
 				}
 
+			} catch (Exception) {
+				throw;
+			} finally {
 				dg.IgnoreScroll = false;
 
 				if (dg.BuddyGrid != null) {
 					dg.BuddyGrid.IgnoreScroll = false;
 				}
-
-			} catch (Exception) {
-				throw;
 			}
 
 		}

@@ -933,6 +933,8 @@ namespace BeltaRex
             }
             catch (Exception exc)
             {
+                // A failed sort leaves the invertibility checks on, as they were before it.
+                mbUpdating = false;
                 System.Diagnostics.Debug.WriteLine(exc.Message);
                 throw;
             }

@@ -193,18 +193,19 @@ namespace BeltaRex
 		private void button_AddProp_Click(object sender, EventArgs e)
 		{
 			// Launch the add properties dialog
-			TagAddPropForm form = new TagAddPropForm(this.mLookupTable);
-
-			// Add the properties to the lookup table
-			if (DialogResult.OK == ZwSoft.ZwCAD.ApplicationServices.Application.ShowModalDialog(form))
+			using (TagAddPropForm form = new TagAddPropForm(this.mLookupTable))
 			{
-				// Columns are added only when the add dialog returns OK; both grids are then
-				// refreshed because either may show the new columns.
-				this.mLookupTable.AddColumns(form.Columns);
+				// Add the properties to the lookup table
+				if (DialogResult.OK == ZwSoft.ZwCAD.ApplicationServices.Application.ShowModalDialog(form))
+				{
+					// Columns are added only when the add dialog returns OK; both grids are then
+					// refreshed because either may show the new columns.
+					this.mLookupTable.AddColumns(form.Columns);
 
-				// Update the grids with new columns
-				this.InputGrid.UpdateColumns();
-				this.OutputGrid.UpdateColumns();
+					// Update the grids with new columns
+					this.InputGrid.UpdateColumns();
+					this.OutputGrid.UpdateColumns();
+				}
 			}
 		}
 		
@@ -264,42 +265,44 @@ namespace BeltaRex
 			{
 				string regKey = Util.GetProfileKey() + "\\" + RegistryKeys.Dialogs + "\\" + msRegistryKeyName;
 				// Null when nothing has been saved yet, and the designer defaults stay.
-				Microsoft.Win32.RegistryKey profDialogKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(regKey);
-				if (profDialogKey != null) 
+				using (Microsoft.Win32.RegistryKey profDialogKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(regKey))
 				{
-					// Restore Dialog Rectangle
-					string strDlgRect = (string) profDialogKey.GetValue(RegistryKeys.DialogRectangle, "");
-					if (strDlgRect != null && strDlgRect != "") 
+					if (profDialogKey != null) 
 					{
-						// Format is "left,top,width,height" as written by SaveSettings, e.g.
-						// "100,50,800,500"; any other field count is ignored.
-						string[] dlgStr = strDlgRect.Split(new char[] {','});
-						if (dlgStr.Length == 4) 
+						// Restore Dialog Rectangle
+						string strDlgRect = (string) profDialogKey.GetValue(RegistryKeys.DialogRectangle, "");
+						if (strDlgRect != null && strDlgRect != "") 
 						{
-							// A stored size below MinimumSize (737 x 463) is raised to it by the
-							// form.
-							this.DesktopBounds = new Rectangle(Convert.ToInt32(dlgStr[0]), Convert.ToInt32(dlgStr[1]), Convert.ToInt32(dlgStr[2]), Convert.ToInt32(dlgStr[3]));
+							// Format is "left,top,width,height" as written by SaveSettings, e.g.
+							// "100,50,800,500"; any other field count is ignored.
+							string[] dlgStr = strDlgRect.Split(new char[] {','});
+							if (dlgStr.Length == 4) 
+							{
+								// A stored size below MinimumSize (737 x 463) is raised to it by the
+								// form.
+								this.DesktopBounds = new Rectangle(Convert.ToInt32(dlgStr[0]), Convert.ToInt32(dlgStr[1]), Convert.ToInt32(dlgStr[2]), Convert.ToInt32(dlgStr[3]));
+							}
 						}
-					}
 
-					// Restore Grid Width
-					int inputGridWidth = (int) profDialogKey.GetValue(RegistryKeys.InputGridWidth, 0);
-					// Runs after the bounds are restored, so the limit uses the restored width;
-					// for a form 800 wide the grid must be under 720.
-					if (inputGridWidth > 0 && inputGridWidth < this.Width - this.Width * 0.1)
-						this.InputGrid.Width = inputGridWidth;
+						// Restore Grid Width
+						int inputGridWidth = (int) profDialogKey.GetValue(RegistryKeys.InputGridWidth, 0);
+						// Runs after the bounds are restored, so the limit uses the restored width;
+						// for a form 800 wide the grid must be under 720.
+						if (inputGridWidth > 0 && inputGridWidth < this.Width - this.Width * 0.1)
+							this.InputGrid.Width = inputGridWidth;
 
-					// Restore Grid Column Widths
-					string colWidthString = (string) profDialogKey.GetValue(RegistryKeys.InputGridColumnWidths, "");
-					// An empty string means no widths were saved and the grid keeps its defaults.
-					if (colWidthString.Length > 0)
-					{
-						InputGrid.SetColumnWidths(colWidthString);
-					}
-					colWidthString = (string) profDialogKey.GetValue(RegistryKeys.OutputGridColumnWidths, "");
-					if (colWidthString.Length > 0)
-					{
-						OutputGrid.SetColumnWidths(colWidthString);
+						// Restore Grid Column Widths
+						string colWidthString = (string) profDialogKey.GetValue(RegistryKeys.InputGridColumnWidths, "");
+						// An empty string means no widths were saved and the grid keeps its defaults.
+						if (colWidthString.Length > 0)
+						{
+							InputGrid.SetColumnWidths(colWidthString);
+						}
+						colWidthString = (string) profDialogKey.GetValue(RegistryKeys.OutputGridColumnWidths, "");
+						if (colWidthString.Length > 0)
+						{
+							OutputGrid.SetColumnWidths(colWidthString);
+						}
 					}
 				}
 			}
@@ -315,20 +318,21 @@ namespace BeltaRex
 			{
 				string regKey = Util.GetProfileKey() + "\\" + RegistryKeys.Dialogs + "\\" + msRegistryKeyName;
 				// Creates the key on first save, or opens it if present.
-				Microsoft.Win32.RegistryKey profDialogKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(regKey);
+				using (Microsoft.Win32.RegistryKey profDialogKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(regKey))
+				{
+					// Save Dialog Rectangle
+					string strDlgRect = String.Format("{0},{1},{2},{3}",
+						this.DesktopBounds.Left,  this.DesktopBounds.Top,
+						this.DesktopBounds.Width, this.DesktopBounds.Height);
+					profDialogKey.SetValue(RegistryKeys.DialogRectangle, strDlgRect);
 
-				// Save Dialog Rectangle
-				string strDlgRect = String.Format("{0},{1},{2},{3}",
-					this.DesktopBounds.Left,  this.DesktopBounds.Top,
-					this.DesktopBounds.Width, this.DesktopBounds.Height);
-				profDialogKey.SetValue(RegistryKeys.DialogRectangle, strDlgRect);
+					// Save Grid Width
+					profDialogKey.SetValue(RegistryKeys.InputGridWidth, this.InputGrid.Width);
 
-				// Save Grid Width
-				profDialogKey.SetValue(RegistryKeys.InputGridWidth, this.InputGrid.Width);
-
-				// Save Grid Column Widths
-				profDialogKey.SetValue(RegistryKeys.InputGridColumnWidths, this.InputGrid.GetColumnWidths());
-				profDialogKey.SetValue(RegistryKeys.OutputGridColumnWidths, this.OutputGrid.GetColumnWidths());
+					// Save Grid Column Widths
+					profDialogKey.SetValue(RegistryKeys.InputGridColumnWidths, this.InputGrid.GetColumnWidths());
+					profDialogKey.SetValue(RegistryKeys.OutputGridColumnWidths, this.OutputGrid.GetColumnWidths());
+				}
 			}
 			catch(System.Security.SecurityException)
 			{

@@ -543,10 +543,13 @@ namespace BeltaRex
         {
             try
             {
-                SizeF theSize = Graphics.FromHwnd(this.Handle).MeasureString(this.CaptionText, this.CaptionFont);
-                System.Drawing.Size size = theSize.ToSize();
-                // The 6 added here matches CaptionHeightOffset.
-                return size.Height + 6;
+                using (Graphics g = Graphics.FromHwnd(this.Handle))
+                {
+                    SizeF theSize = g.MeasureString(this.CaptionText, this.CaptionFont);
+                    System.Drawing.Size size = theSize.ToSize();
+                    // The 6 added here matches CaptionHeightOffset.
+                    return size.Height + 6;
+                }
             }
             catch (SecurityException)
             {
@@ -596,7 +599,7 @@ namespace BeltaRex
             DataGridTableStyle tableStyle = this.TableStyles[0];
             if (!tableStyle.GridColumnStyles.Contains(columnName))
             {
-                throw new ArgumentException(columnName, "Column Name - " + columnName + " does not exists.");
+                throw new ArgumentException("Column Name - " + columnName + " does not exists.", "columnName");
             }
             DataGridColumnStyle columnStyle = tableStyle.GridColumnStyles[columnName];
             return columnStyle.Width;
@@ -743,33 +746,35 @@ namespace BeltaRex
 
         /// <summary>
         /// The result is the widest text plus 10 pixels of padding. For cell text it is never under
-        /// 20, for example text 57 wide gives 67. It measures with the grid font, even for headers.
+        /// 20, for example text 57 wide gives 67. Headers are measured in the header font.
         /// </summary>
         private int GetMaximumWidth(int nColIndex, bool bCellText)
         {
             int nMax = 10;
             string text = "";
-            Graphics g = CreateGraphics();
-            DataGridColumnStyle cs = this.TableStyles[0].GridColumnStyles[nColIndex];
-            string sColName = cs.MappingName;
-            int nPadding = 10;
-            if (bCellText)
+            using (Graphics g = CreateGraphics())
             {
-                foreach (DataRow dr in this.mLookupTable.Rows)
+                DataGridColumnStyle cs = this.TableStyles[0].GridColumnStyles[nColIndex];
+                string sColName = cs.MappingName;
+                int nPadding = 10;
+                if (bCellText)
                 {
-                    text = dr[sColName].ToString();
-                    int nW = Convert.ToInt32(Math.Ceiling((double)g.MeasureString(text, Font).Width));
-                    if (nW > nMax)
+                    foreach (DataRow dr in this.mLookupTable.Rows)
                     {
-                        nMax = nW;
+                        text = dr[sColName].ToString();
+                        int nW = Convert.ToInt32(Math.Ceiling((double)g.MeasureString(text, Font).Width));
+                        if (nW > nMax)
+                        {
+                            nMax = nW;
+                        }
                     }
                 }
+                else
+                {
+                    nMax = Convert.ToInt32(Math.Ceiling((double)g.MeasureString(cs.HeaderText, HeaderFont).Width));
+                }
+                return (nMax + nPadding);
             }
-            else
-            {
-                nMax = Convert.ToInt32(Math.Ceiling((double)g.MeasureString(cs.HeaderText, Font).Width));
-            }
-            return (nMax + nPadding);
         }
 
         private DataRow GetRow(int nIndex)
@@ -1833,7 +1838,8 @@ namespace BeltaRex
             {
                 // Measures the control's Name only to get a line height in the header font, then
                 // adds 8 for padding.
-                return ((Graphics.FromHwnd(this.Handle).MeasureString(this.Name, this.HeaderFont).ToSize().Height + 8));
+                using (Graphics g = Graphics.FromHwnd(this.Handle))
+                    return ((g.MeasureString(this.Name, this.HeaderFont).ToSize().Height + 8));
             }
         }
 

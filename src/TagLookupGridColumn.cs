@@ -65,53 +65,59 @@ namespace BeltaRex
 		/// <param name="e"></param>
 		private void ComboBox_Leave(object sender, EventArgs e)
 		{
-			// The flag is set before any work, so a Leave raised again while the value is written
-			// or the combobox is hidden is ignored.
+			// The flag is set before any work and cleared once it is done, so a Leave raised again
+			// while the value is written or the combobox is hidden is ignored.
 			if (!mbLeavingCombobox)
 			{
 				mbLeavingCombobox = true;
-				if (mCM != null && mnCurrentRow >= 0)
+				try
 				{
-					if (mComboBox.SelectedItem != null)
+					if (mCM != null && mnCurrentRow >= 0)
 					{
-						ConstraintValue cv;
-						if (mbInvertibleCell)
+						if (mComboBox.SelectedItem != null)
 						{
-							cv = (ConstraintValue)mComboBox.SelectedItem;
-							if (cv != null)
-								mLookupColumn.TagLookupColumnDescriptor.IsInvertible = (bool)cv.Value;
-						}
-						else
-						{
-							cv = (ConstraintValue)mComboBox.SelectedItem;
-							// The display name is written because SetColumnValueAtRow converts
-							// display text back to the stored value; a choice equal to the cell's
-							// current text is not written again.
-							if (cv != null && cv.Value.ToString() != this.TextBox.Text)
-								this.SetColumnValueAtRow(mCM, mnCurrentRow, cv.DisplayName);
-						}
+							ConstraintValue cv;
+							if (mbInvertibleCell)
+							{
+								cv = (ConstraintValue)mComboBox.SelectedItem;
+								if (cv != null)
+									mLookupColumn.TagLookupColumnDescriptor.IsInvertible = (bool)cv.Value;
+							}
+							else
+							{
+								cv = (ConstraintValue)mComboBox.SelectedItem;
+								// The display name is written because SetColumnValueAtRow converts
+								// display text back to the stored value; a choice whose label is the
+								// cell's current text is not written again.
+								if (cv != null && cv.DisplayName != this.TextBox.Text)
+									this.SetColumnValueAtRow(mCM, mnCurrentRow, cv.DisplayName);
+							}
 
-						// Need to invalidate so paint gets called and combobox selection gets shown.
-						this.Invalidate();
+							// Need to invalidate so paint gets called and combobox selection gets shown.
+							this.Invalidate();
+						}
 					}
+
+					// hide ComboBox
+                    TagLookupGrid grid = (TagLookupGrid)(DataGridTableStyle.DataGrid);
+                    // IgnoreLayout stays true only while the combobox is hidden, so the grid skips
+                    // layout work caused by the hide.
+                    grid.IgnoreLayout = true;
+					mComboBox.Hide();
+                    grid.IgnoreLayout = false;
+
+					// disconnect scroll event
+					DataGridTableStyle.DataGrid.Scroll -= new EventHandler(DataGrid_Scroll);
+
+					// The drop-down was the cell's editor, so the edit ends with it; a text box left
+					// open under it would write its old text over the value picked here once clicked.
+					if (this.TextBox.Visible)
+						grid.EndEdit(this, grid.CurrentCell.RowNumber, true);
+				}
+				finally
+				{
 					mbLeavingCombobox = false;
 				}
-
-				// hide ComboBox
-                TagLookupGrid grid = (TagLookupGrid)(DataGridTableStyle.DataGrid);
-                // IgnoreLayout stays true only while the combobox is hidden, so the grid skips
-                // layout work caused by the hide.
-                grid.IgnoreLayout = true;
-				mComboBox.Hide();
-                grid.IgnoreLayout = false;
-
-				// disconnect scroll event
-				DataGridTableStyle.DataGrid.Scroll -= new EventHandler(DataGrid_Scroll);
-
-				// The drop-down was the cell's editor, so the edit ends with it; a text box left
-				// open under it would write its old text over the value picked here once clicked.
-				if (this.TextBox.Visible)
-					grid.EndEdit(this, grid.CurrentCell.RowNumber, true);
 			}
 		}
 
@@ -173,6 +179,8 @@ namespace BeltaRex
 					// hook up scroll event
 					mnCurrentRow = rowNum;
 					mCM = source;
+					// removed first, so that one Leave removes it however many edits added it
+					grid.Scroll -= new EventHandler(DataGrid_Scroll);
 					grid.Scroll += new EventHandler(DataGrid_Scroll);
 					
 					// hookup to TextBox parent on this frame.
@@ -291,14 +299,16 @@ namespace BeltaRex
 		/// <param name="alignToRight"></param>
 		protected override void Paint(Graphics g, Rectangle bounds, CurrencyManager source, int rowNum, Brush backBrush, Brush foreBrush, bool alignToRight)
 		{
+			Brush ownBackBrush = null;
+			Brush ownForeBrush = null;
 			if (mbSelected)
 			{
 				// normalize selected value
 				TagLookupGrid grid = (TagLookupGrid)(DataGridTableStyle.DataGrid);
 				// A selected column is painted in the grid's selection colours whatever the row
 				// holds.
-				backBrush = new SolidBrush(grid.SelectionBackColor);
-				foreBrush = new SolidBrush(grid.SelectionForeColor);
+				backBrush = ownBackBrush = new SolidBrush(grid.SelectionBackColor);
+				foreBrush = ownForeBrush = new SolidBrush(grid.SelectionForeColor);
 			}
 			else
 			{
@@ -310,7 +320,7 @@ namespace BeltaRex
 				// On the output grid, invertible rows are greyed when the column does not allow
 				// inversion.
 				if (grid.Output && !mLookupColumn.InvertibleEnabled && TagLookupTable.IsInvertibleRow(row))
-					foreBrush = new SolidBrush(System.Drawing.SystemColors.GrayText);
+					foreBrush = System.Drawing.SystemBrushes.GrayText;
 				else if (!(grid.Output) && !(grid.IsSelected(rowNum)))
 				{
 					bool bUnmatched = TagLookupTable.IsUnmatchedRow(row);
@@ -321,6 +331,12 @@ namespace BeltaRex
 
 			// call base
 			base.Paint (g, bounds, source, rowNum, backBrush, foreBrush, alignToRight);
+			// free the brushes made for this cell
+			if (ownBackBrush != null)
+			{
+				ownBackBrush.Dispose();
+				ownForeBrush.Dispose();
+			}
 		}
 		
 		/// <summary>
@@ -344,10 +360,11 @@ namespace BeltaRex
 		/// <param name="value"></param>
 		protected override void SetColumnValueAtRow(CurrencyManager source, int rowNum, object value)
 		{
+            TagLookupGrid myGrid = (TagLookupGrid)(DataGridTableStyle.DataGrid);
 			try
 			{
-                TagLookupGrid myGrid = (TagLookupGrid)(DataGridTableStyle.DataGrid);
-                // Scroll handling is suppressed on both grids while the position and data change.
+                // Scroll handling is suppressed on both grids while the position and data change,
+                // and comes back on even when the write fails.
                 myGrid.IgnoreScroll = true;
                 if (myGrid.BuddyGrid != null)
                     myGrid.BuddyGrid.IgnoreScroll = true;
@@ -399,13 +416,16 @@ namespace BeltaRex
                 // if this is the source grid, refresh the buddy grid
 				if (!myGrid.Output && (myGrid.BuddyGrid != null))
 					myGrid.BuddyGrid.Invalidate();
-				myGrid.IgnoreScroll = false;
-                if (myGrid.BuddyGrid != null)
-                    myGrid.BuddyGrid.IgnoreScroll = false;
             }
 			catch (Exception)
 			{
 				throw;
+			}
+			finally
+			{
+				myGrid.IgnoreScroll = false;
+                if (myGrid.BuddyGrid != null)
+                    myGrid.BuddyGrid.IgnoreScroll = false;
 			}
 		}
 		#region Property Accessors

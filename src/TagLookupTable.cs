@@ -820,6 +820,8 @@ namespace BeltaRex
 			}
 			catch (Exception)
 			{
+				// a failed sort leaves the invertibility checks on, as they were before it
+				mbUpdating = false;
 				throw;
 			}
 		}

@@ -274,6 +274,17 @@ namespace BeltaRex.Tests
 				Ui.Call(d.In, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, to.X, to.Y, 0));
 				Assert.Equal(new[] { "Count", "Distance" }, Ui.Headers(d.In));
 
+				// The dialog widened, then the left grid's first column dragged past the grid's edge:
+				// both grids show their horizontal scroll bars.
+				d.mForm.Width += 20;
+				Application.DoEvents();
+				Point border = new Point(d.In.GetCellBounds(0, 0).Right - 1, Ui.At(d.In, -1, 0).Y);
+				Ui.Call(d.In, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, border.X, border.Y, 0));
+				Ui.Call(d.In, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, border.X + 300, border.Y, 0));
+				Ui.Call(d.In, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, border.X + 300, border.Y, 0));
+				Assert.True((bool)Ui.Call(d.In, "get_HorizScrollBarVisible"));
+				Assert.True((bool)Ui.Call(d.Out, "get_HorizScrollBarVisible"));
+
 				// Tab on the last column.
 				d.In.Focus();
 				d.In.CurrentCell = new DataGridCell(2, 1);
