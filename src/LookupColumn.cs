@@ -116,7 +116,7 @@ namespace BeltaRex
 			// set to choice value or text value, depending on whether 
 			// choice list is empty or not.
 
-			if ((int)LookupColumnDescriptor.PropertyType == 1)
+			if ((DwgDataType)LookupColumnDescriptor.PropertyType == DwgDataType.DwgReal)
 			{
 				RangeParser.SystemRangeToCanonical((int)LookupColumnDescriptor.PropertyUnits, sDisplayVal, ref sSystemRange);
 				// sSystemRange is assumed non-null after the parse call; text that parses to blank
@@ -261,7 +261,7 @@ namespace BeltaRex
                                         }
                                         else
                                         {
-                                            if ((int)LookupColumnDescriptor.PropertyType == 1) // Mesured
+                                            if ((DwgDataType)LookupColumnDescriptor.PropertyType == DwgDataType.DwgReal)
                                             {
                                                 RangeParser.CanonicalToSystemRange((int)LookupColumnDescriptor.PropertyUnits, s, ref sStateLabel);
                                             }
@@ -330,7 +330,7 @@ namespace BeltaRex
 						Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
 						foreach (ConstraintValue cv in mConstraint.List)
 						{
-							if (mColumnDesc.PropertyType == 1)
+							if ((DwgDataType)mColumnDesc.PropertyType == DwgDataType.DwgReal)
 							{
 								sFormattedNumber = (string)obj;
 
@@ -362,7 +362,7 @@ namespace BeltaRex
 					// form; other types come back unchanged.
 					if (mColumnDesc != null)
 					{
-						if ((int)mColumnDesc.PropertyType == 1)
+						if ((DwgDataType)mColumnDesc.PropertyType == DwgDataType.DwgReal)
 						{
 							string formattedNumber = null;
 							RangeParser.CanonicalToSystemRange((int)mColumnDesc.PropertyUnits, (string)obj, ref formattedNumber);

@@ -547,8 +547,7 @@ namespace BeltaRex
                 {
                     SizeF theSize = g.MeasureString(this.CaptionText, this.CaptionFont);
                     System.Drawing.Size size = theSize.ToSize();
-                    // The 6 added here matches CaptionHeightOffset.
-                    return size.Height + 6;
+                    return size.Height + CaptionHeightOffset;
                 }
             }
             catch (SecurityException)
@@ -1340,8 +1339,7 @@ namespace BeltaRex
                         this.mpBufferDC = this.mBufferGraphics.GetHdc();
                         // Copies the screen area under the header into the buffer bitmap before
                         // anything is drawn, so each later move or release can restore it.
-                        // 0xcc0020 is the GDI SRCCOPY raster operation.
-                        WinGDI.BitBlt(this.mpBufferDC, 0, 0, this.mDragImage.Width, this.mDragImage.Height, this.mpDisplayDC, screenPoint.X, screenPoint.Y, 0xcc0020);
+                        WinGDI.BitBlt(this.mpBufferDC, 0, 0, this.mDragImage.Width, this.mDragImage.Height, this.mpDisplayDC, screenPoint.X, screenPoint.Y, WinGDI.SRCCOPY);
                         this.mDragImagePos = new Point(screenPoint.X, screenPoint.Y);
                     }
                     else if (e.Button == MouseButtons.Left)
@@ -1376,9 +1374,9 @@ namespace BeltaRex
                         // Reversing the first two steps would leave traces of the old drag image
                         // on screen.
                         WinGDI.BitBlt(this.mpDisplayDC, this.mDragImagePos.X, this.mDragImagePos.Y, this.mDragImage.Width, this.mDragImage.Height,
-                            this.mpBufferDC, 0, 0, 0xcc0020);
+                            this.mpBufferDC, 0, 0, WinGDI.SRCCOPY);
                         WinGDI.BitBlt(this.mpBufferDC, 0, 0, this.mDragImage.Width, this.mDragImage.Height, this.mpDisplayDC, screenPoint.X,
-                            screenPoint.Y, 0xcc0020);
+                            screenPoint.Y, WinGDI.SRCCOPY);
                         this.mDragImagePos = new Point(screenPoint.X, screenPoint.Y);
                         this.DrawDragImage(this.mDisplayGraphics, screenPoint.X, screenPoint.Y, true);
                     }
@@ -1413,7 +1411,7 @@ namespace BeltaRex
                 // Restores the screen under the last drag image before the column move, so no
                 // image is left behind. This must come before DisposeBufferDC, which releases the
                 // saved pixels.
-                WinGDI.BitBlt(this.mpDisplayDC, this.mDragImagePos.X, this.mDragImagePos.Y, this.mDragImage.Width, this.mDragImage.Height, this.mpBufferDC, 0, 0, 0xcc0020);
+                WinGDI.BitBlt(this.mpDisplayDC, this.mDragImagePos.X, this.mDragImagePos.Y, this.mDragImage.Width, this.mDragImage.Height, this.mpBufferDC, 0, 0, WinGDI.SRCCOPY);
                 if ((info.Column >= 0) && (this.mnDraggingColumn != info.Column))
                 {
                     this.MoveColumn(this.mnDraggingColumn, info.Column);
@@ -1837,9 +1835,9 @@ namespace BeltaRex
             get
             {
                 // Measures the control's Name only to get a line height in the header font, then
-                // adds 8 for padding.
+                // adds ColumnHeaderHeightOffset for padding.
                 using (Graphics g = Graphics.FromHwnd(this.Handle))
-                    return ((g.MeasureString(this.Name, this.HeaderFont).ToSize().Height + 8));
+                    return ((g.MeasureString(this.Name, this.HeaderFont).ToSize().Height + ColumnHeaderHeightOffset));
             }
         }
 
