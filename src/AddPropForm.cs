@@ -134,7 +134,7 @@ namespace BeltaRex
 						if(block == null)
 							continue;
 						// Keeps only parameters whose type has every bit of kInputParameter set.
-						if(((int)EnhanceBlockUtil.GetBlockParameterType(block) & (int)BlockParameterType.kInputParameter) != (int)BlockParameterType.kInputParameter)
+						if((EnhanceBlockUtil.GetBlockParameterType(block) & BlockParameterType.kInputParameter) != BlockParameterType.kInputParameter)
 							continue;
                         // GetType is compared exactly, so lookup mode lists BlockLookupParameter
                         // only and input mode lists every other type. Subclasses count as "other".

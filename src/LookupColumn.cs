@@ -118,7 +118,7 @@ namespace BeltaRex
 
 			if ((DwgDataType)LookupColumnDescriptor.PropertyType == DwgDataType.DwgReal)
 			{
-				RangeParser.SystemRangeToCanonical((int)LookupColumnDescriptor.PropertyUnits, sDisplayVal, ref sSystemRange);
+				RangeParser.SystemRangeToCanonical(LookupColumnDescriptor.PropertyUnits, sDisplayVal, ref sSystemRange);
 				// sSystemRange is assumed non-null after the parse call; text that parses to blank
 				// leaves objVal null.
 				if (sSystemRange.Trim().Length > 0)
@@ -263,7 +263,7 @@ namespace BeltaRex
                                         {
                                             if ((DwgDataType)LookupColumnDescriptor.PropertyType == DwgDataType.DwgReal)
                                             {
-                                                RangeParser.CanonicalToSystemRange((int)LookupColumnDescriptor.PropertyUnits, s, ref sStateLabel);
+                                                RangeParser.CanonicalToSystemRange(LookupColumnDescriptor.PropertyUnits, s, ref sStateLabel);
                                             }
                                             else
                                             {
@@ -365,7 +365,7 @@ namespace BeltaRex
 						if ((DwgDataType)mColumnDesc.PropertyType == DwgDataType.DwgReal)
 						{
 							string formattedNumber = null;
-							RangeParser.CanonicalToSystemRange((int)mColumnDesc.PropertyUnits, (string)obj, ref formattedNumber);
+							RangeParser.CanonicalToSystemRange(mColumnDesc.PropertyUnits, (string)obj, ref formattedNumber);
 							obj = formattedNumber;
 						}
 					}

@@ -507,32 +507,32 @@ namespace BeltaRex
 
         private DataGridColumnStyle GetColumnStyle(int columnIndex)
         {
-            DataGridTableStyle table = (DataGridTableStyle)TableStyles[0];
+            DataGridTableStyle table = TableStyles[0];
 
             if(columnIndex < 0 || columnIndex > table.GridColumnStyles.Count)
                 throw new ArgumentOutOfRangeException("columnIndex");
 
-            return (DataGridColumnStyle)table.GridColumnStyles[columnIndex];
+            return table.GridColumnStyles[columnIndex];
         }
 
         private int GetColumnWidth(int columnIndex)
         {
-            DataGridTableStyle table = (DataGridTableStyle)TableStyles[0];
+            DataGridTableStyle table = TableStyles[0];
 
             if(columnIndex < 0 || columnIndex > table.GridColumnStyles.Count)
                 throw new ArgumentOutOfRangeException("columnIndex");
 
-            return ((DataGridColumnStyle)table.GridColumnStyles[columnIndex]).Width;
+            return table.GridColumnStyles[columnIndex].Width;
         }
 
         private int GetColumnWidth(string columnName)
         {
-            DataGridTableStyle table = (DataGridTableStyle)TableStyles[0];
+            DataGridTableStyle table = TableStyles[0];
 
             if(!table.GridColumnStyles.Contains(columnName))
                 throw new ArgumentException("Column Name - " + columnName + " does not exists.", "columnName");
 
-            return ((DataGridColumnStyle)table.GridColumnStyles[columnName]).Width;
+            return table.GridColumnStyles[columnName].Width;
         }
 
         public string GetColumnWidths()
@@ -549,7 +549,7 @@ namespace BeltaRex
                     
                 // Saves the unexpanded width for the auto-widened last column, so the stored
                 // widths do not include the fill space.
-                if(mnLastColumnWidth >= 0 && (object)gc == (object)mLastColumn)
+                if(mnLastColumnWidth >= 0 && gc == mLastColumn)
 					theWidths += mnLastColumnWidth.ToString();
 				else
 					theWidths += gc.Width.ToString();
@@ -579,7 +579,7 @@ namespace BeltaRex
 
                 foreach(DataGridColumnStyle gc in TableStyles[0].GridColumnStyles)
                 {
-                    if((object)((LookupGridColumn)gc).LookupColumn == (object)lc)
+                    if(((LookupGridColumn)gc).LookupColumn == lc)
                         return i;
 
                     i++;
@@ -617,7 +617,7 @@ namespace BeltaRex
 
                 foreach(DataGridColumnStyle theStyle in TableStyles[0].GridColumnStyles)
                 {
-                    if((object)mLookupTable.Columns[theStyle.MappingName] == (object)dc)
+                    if(mLookupTable.Columns[theStyle.MappingName] == dc)
                         return i;
 
                     i++;
@@ -635,7 +635,7 @@ namespace BeltaRex
 
             foreach(DataRowView drv in theView)
             {
-                if((object)drv.Row == (object)dr)
+                if(drv.Row == dr)
                     return i;
 
                 i++;
@@ -811,7 +811,7 @@ namespace BeltaRex
             {
                 // With bUnexpandedLastColumn, the last column counts at its saved width. This
                 // keeps the fill space from forcing a horizontal scrollbar.
-                if(bUnexpandedLastColumn && mnLastColumnWidth >= 0 && mLastColumn != null && (object)mLastColumn == (object)gc)
+                if(bUnexpandedLastColumn && mnLastColumnWidth >= 0 && mLastColumn != null && mLastColumn == gc)
 					theWidth += mnLastColumnWidth;
 				else
 					theWidth += gc.Width;
@@ -1048,7 +1048,7 @@ namespace BeltaRex
             if(fromColumn != toColumn)
             {
                 EndCellEdit(true);
-                DataGridTableStyle table    = (DataGridTableStyle)TableStyles[0];
+                DataGridTableStyle table    = TableStyles[0];
 
 				ArrayList styles            = new ArrayList();
 

@@ -156,7 +156,7 @@ namespace BeltaRex
 
 						// With empty text nothing is selected, so Leave writes nothing.
 						if (TextBox.Text.Length > 0) {
-							mComboBox.Text = (string)(TextBox.Text);
+							mComboBox.Text = TextBox.Text;
 						} else {
 							mComboBox.SelectedItem = null;
 						}

@@ -397,7 +397,7 @@ namespace BeltaRex
 
             // Only this one column is passed in, so the duplicate check sees a table that is one
             // column wide.
-            SaveColumns(colDescCol, (ArrayList)null/*colOrder*/, lc.ColumnName);
+            SaveColumns(colDescCol, null/*colOrder*/, lc.ColumnName);
             SaveRows(table, colDescCol, null/*rowOrder*/);
             bool bHasDuplicates = BlockLookupAction.DuplicateCellsInLookupColumn(table.ToArray(typeof(object)), colDescCol, 0, ref nullRefs);
 
@@ -424,7 +424,7 @@ namespace BeltaRex
             ArrayList table = new ArrayList();
             LookupColumnDescriptorCollection colDescCol = new LookupColumnDescriptorCollection();
 
-            SaveColumns(colDescCol, (ArrayList)null/*colOrder*/, lc.ColumnName);
+            SaveColumns(colDescCol, null/*colOrder*/, lc.ColumnName);
             SaveRows(table, colDescCol, null/*rowOrder*/);
             bool bHasNulls = BlockLookupAction.NullsInInputColumns(table.ToArray(typeof(object)), colDescCol, ref nullRefs);
 
@@ -1010,7 +1010,7 @@ namespace BeltaRex
                                     // Real values are run through the range parser in the column's
                                     // units, and an empty canonical result marks the value
                                     // invalid.
-                                    RangeParser.SystemRangeToCanonical((Int32)lc.LookupColumnDescriptor.PropertyUnits, sVal, ref strCanonical);
+                                    RangeParser.SystemRangeToCanonical(lc.LookupColumnDescriptor.PropertyUnits, sVal, ref strCanonical);
                                     if (strCanonical.Trim().Length < 1)
                                     {
                                         verr = ValidationError.InvalidValueInInput;

@@ -761,7 +761,7 @@ namespace BeltaRex
                     foreach (DataRow dr in this.mLookupTable.Rows)
                     {
                         text = dr[sColName].ToString();
-                        int nW = Convert.ToInt32(Math.Ceiling((double)g.MeasureString(text, Font).Width));
+                        int nW = Convert.ToInt32(Math.Ceiling(g.MeasureString(text, Font).Width));
                         if (nW > nMax)
                         {
                             nMax = nW;
@@ -770,7 +770,7 @@ namespace BeltaRex
                 }
                 else
                 {
-                    nMax = Convert.ToInt32(Math.Ceiling((double)g.MeasureString(cs.HeaderText, HeaderFont).Width));
+                    nMax = Convert.ToInt32(Math.Ceiling(g.MeasureString(cs.HeaderText, HeaderFont).Width));
                 }
                 return (nMax + nPadding);
             }

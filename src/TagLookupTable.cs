@@ -886,7 +886,7 @@ namespace BeltaRex
 							string sCanonical = null;
 							// A real value is valid when it converts to a non-blank canonical
 							// range string in the column's units.
-							RangeParser.SystemRangeToCanonical((int)lc.TagLookupColumnDescriptor.PropertyUnits, sPropertyValue, ref sCanonical);
+							RangeParser.SystemRangeToCanonical(lc.TagLookupColumnDescriptor.PropertyUnits, sPropertyValue, ref sCanonical);
 							if (sCanonical.Trim().Length < 1) 
 							{
 								iErr = ValidationError.InvalidValueInInput;
