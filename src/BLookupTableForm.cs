@@ -415,12 +415,10 @@ namespace BeltaRex
             else
                 buttons = MessageBoxButtons.OK;
 
-            bool bOk = true;
             // When there are no errors, no message box is shown at all.
             if (error == ValidationError.Success)
-                return bOk;
+                return true;
 
-            bOk = false;
             DialogResult result = MessageBox.Show(sb.ToString(),
                                                   HostApplicationServices.Current.Product,
                                                   buttons,
@@ -436,7 +434,7 @@ namespace BeltaRex
                     // bClosing false && user pressed OK
                     return true;
             }
-            return bOk;
+            return false;
         }
 
         private void button_Help_Click(object sender, System.EventArgs e)

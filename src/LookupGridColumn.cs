@@ -136,7 +136,6 @@ namespace BeltaRex
 
 					editor.Parent = TextBox.Parent;
 
-					Rectangle rCurrent = dg.GetCurrentCellBounds ();
 					editor.Location = TextBox.Location;
 					editor.Size = new Size (TextBox.Size.Width, TextBox.Size.Height);
 

@@ -574,10 +574,7 @@ namespace BeltaRex
                     string sColName = LookupColumn.FormatColumnName(colDesc);
                     // Cells are read row-major from a flat array: cell (row, col) is at row *
                     // nCols + col, so with 3 columns the cell at row 2, column 1 is element 7.
-                    object oCell = (string)table.GetValue(nRow * nCols + nCol);
-
-                    string sVal = (string)oCell;
-                    dr[sColName] = sVal;
+                    dr[sColName] = (string)table.GetValue(nRow * nCols + nCol);
                 }
 
                 dr[ColumnName.RowType] = RowType.Data;
@@ -821,10 +818,6 @@ namespace BeltaRex
                         string sColName = LookupColumn.FormatColumnName(dc);
 
                         object vObj = dr[sColName];
-                        if (vObj != null && vObj != DBNull.Value)
-                        {
-                            string sVal = (string)vObj;
-                        }
                         // Each cell becomes a string, so DBNull is written as its ToString form
                         // and the flat array holds one string per column per row.
                         table.Add(vObj.ToString());

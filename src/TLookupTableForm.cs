@@ -412,15 +412,12 @@ namespace BeltaRex
 				buttons = MessageBoxButtons.OK;
 			}
 	
-			bool bReturn = true;
-			
 			if (error == ValidationError.Success)
 			{
-				return bReturn;
+				return true;
 			}
 			else
 			{
-				bReturn =  false;
 				// Button2 is the default, so for Yes/No pressing Enter answers No and keeps the
 				// dialog open.
 				DialogResult diare = MessageBox.Show(msg, HostApplicationServices.Current.Product, buttons, MessageBoxIcon.Warning,  MessageBoxDefaultButton.Button2);

@@ -578,8 +578,7 @@ namespace BeltaRex
             {
                 throw new ArgumentOutOfRangeException("columnIndex");
             }
-            DataGridColumnStyle columnStyle = tableStyle.GridColumnStyles[columnIndex];
-            return columnStyle;
+            return tableStyle.GridColumnStyles[columnIndex];
         }
 
         private int GetColumnWidth(int columnIndex)
@@ -589,8 +588,7 @@ namespace BeltaRex
             {
                 throw new ArgumentOutOfRangeException("columnIndex");
             }
-            DataGridColumnStyle columnStyle = tableStyle.GridColumnStyles[columnIndex];
-            return columnStyle.Width;
+            return tableStyle.GridColumnStyles[columnIndex].Width;
         }
 
         private int GetColumnWidth(string columnName)
@@ -600,8 +598,7 @@ namespace BeltaRex
             {
                 throw new ArgumentException("Column Name - " + columnName + " does not exists.", "columnName");
             }
-            DataGridColumnStyle columnStyle = tableStyle.GridColumnStyles[columnName];
-            return columnStyle.Width;
+            return tableStyle.GridColumnStyles[columnName].Width;
         }
 
         /// <summary>
@@ -985,8 +982,7 @@ namespace BeltaRex
         protected void MenuItem_DeleteCellContents(object sender, EventArgs e)
         {
             ArrayList rows = this.GetSelectedRows();
-            int count = rows.Count;
-            if (count > 0)
+            if (rows.Count > 0)
             {
                 this.mLookupTable.DeleteContents(rows);
                 if (this.IsSelected(CurrentRowIndex) && (ColumnCount > 0)
