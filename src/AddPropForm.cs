@@ -130,11 +130,11 @@ namespace BeltaRex
 				{
                     using (DBObject obj = evalGraph.GetNode(nodeId, OpenMode.ForRead, trans))
 					{
-						BlockParameter block = obj as BlockParameter;
-						if(block == null)
+						BlockParameter parameter = obj as BlockParameter;
+						if(parameter == null)
 							continue;
 						// Keeps only parameters whose type has every bit of kInputParameter set.
-						if((EnhanceBlockUtil.GetBlockParameterType(block) & BlockParameterType.kInputParameter) != BlockParameterType.kInputParameter)
+						if((EnhanceBlockUtil.GetBlockParameterType(parameter) & BlockParameterType.kInputParameter) != BlockParameterType.kInputParameter)
 							continue;
                         // GetType is compared exactly, so lookup mode lists BlockLookupParameter
                         // only and input mode lists every other type. Subclasses count as "other".
@@ -176,9 +176,9 @@ namespace BeltaRex
 								continue;
 						}
 
-						foreach(BlockParameterPropertyDescriptor propDesc in block.PropertyDescription)
+						foreach(BlockParameterPropertyDescriptor propDesc in parameter.PropertyDescription)
 						{
-							string sPropName = block.GetPropertyConnectionName(propDesc.PropertyName);
+							string sPropName = parameter.GetPropertyConnectionName(propDesc.PropertyName);
 							// A property that is already a column of this table, or that has no
 							// connection name, is not listed again.
 							if(mTagLookupTable != null ? mTagLookupTable.ContainsColumn(nodeId, sPropName) : mLookupTable.ContainsColumn(nodeId, sPropName))
@@ -192,7 +192,7 @@ namespace BeltaRex
                             if (dataType == DwgDataType.DwgInt16 || dataType == DwgDataType.DwgInt32 || dataType == DwgDataType.DwgDouble || dataType == DwgDataType.DwgText)
 							{
 								ItemDescription item;
-								string sParamName = block.Name;
+								string sParamName = parameter.Name;
 								if(sParamName =="")
 									sParamName = "<ParamName>";
 								// When the property has no display name, the connection name is

@@ -254,16 +254,16 @@ namespace BeltaRex
                     e.Cancel = true;
                     return;
                 }
-                System.Collections.ArrayList indices = InputGrid.GetColumnOrder();
-                System.Collections.ArrayList outIndices = OutputGrid.GetColumnOrder();
+                System.Collections.ArrayList inputColumns = InputGrid.GetColumnOrder();
+                System.Collections.ArrayList outputColumns = OutputGrid.GetColumnOrder();
                 // Save expects one list with the input column order first and the output column
                 // order appended after it.
-                indices.AddRange(outIndices);
+                inputColumns.AddRange(outputColumns);
                 // Row order is taken from the input grid only.
                 System.Collections.ArrayList rowOrderList = InputGrid.GetRowOrder();
                 // Settings are saved only after the table saves, so a failed save leaves the
                 // earlier layout in the registry.
-                if (mLookupTable.Save(rowOrderList, indices))
+                if (mLookupTable.Save(rowOrderList, inputColumns))
                     SaveSettings();
             }
         }

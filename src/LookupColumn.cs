@@ -1,7 +1,5 @@
 using System;
 using System.Data;
-using MgdZcmDna = ZwSoft.ZwCAD.DatabaseServices;
-using MgdZcmIDna = ZwSoft.ZwCAD.Internal.DatabaseServices;
 using System.Threading;
 using System.Globalization;
 using ZwSoft.ZwCAD.DatabaseServices;
@@ -65,35 +63,35 @@ namespace BeltaRex
 			// Editing rules: output cells are editable unless the row is invertible and inverting
 			// is turned off; input cells are editable except on unmatched or invertible rows.
 			// Columns without a descriptor are never editable.
-			bool b = false;
+			bool bCanEdit = false;
 			// There is no column descriptor for parameter color, location, name, 
 			// and group actions' parameters
 			if (mColumnDesc != null)
 			{
 				if (mColumnDesc.IsOutputColumn && LookupTable.IsInvertibleRow(dr) && InvertibleEnabled == false)
 				{
-					b = false;
+					bCanEdit = false;
 				}
 				else
 				{
 					if (mColumnDesc.IsOutputColumn)
 					{
-						b = true;
+						bCanEdit = true;
 					}
 					else
 					{
 						if (LookupTable.IsUnmatchedRow(dr) || LookupTable.IsInvertibleRow(dr))
 						{
-							b = false;
+							bCanEdit = false;
 						}
 						else
 						{
-							b = true;
+							bCanEdit = true;
 						}
 					}
 				}
 			}
-			return b;
+			return bCanEdit;
 		}
 
 		/// <include file='cspud_doc.xml' path='blockspud/membertypes[@category="9"]/membertype[@membertype="class"]/class[@class="LookupColumn"]/method[position="2"]/doc/*' />
@@ -154,12 +152,12 @@ namespace BeltaRex
 		{
 			// An empty property name falls back to the connection name, so the header is never
 			// blank when a connection name exists.
-			string sP = desc.PropertyName;
-			if(sP.Length < 1)
+			string sName = desc.PropertyName;
+			if(sName.Length < 1)
 			{
-				sP = desc.ConnectionName;
+				sName = desc.ConnectionName;
 			}
-			return sP;
+			return sName;
 		}
 
 		/// <include file='cspud_doc.xml' path='blockspud/membertypes[@category="9"]/membertype[@membertype="class"]/class[@class="LookupColumn"]/method[position="4"]/doc/*' />
@@ -203,7 +201,7 @@ namespace BeltaRex
 			string sConnectionName;
 			BlockFlipParameter bf;
 
-            CultureInfo sOldCult = Thread.CurrentThread.CurrentCulture;
+            CultureInfo oldCulture = Thread.CurrentThread.CurrentCulture;
 			string sStateLabel = String.Empty;
 
 			try
@@ -240,7 +238,7 @@ namespace BeltaRex
                                     // culture so the stored strings use "." decimals whatever the
                                     // user's locale. The old culture is restored after the loop,
                                     // and below when the loop fails.
-                                    sOldCult = Thread.CurrentThread.CurrentCulture;
+                                    oldCulture = Thread.CurrentThread.CurrentCulture;
                                     Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
                                     foreach (object obj in mPropertyDesc.ValueSetValues)
                                     {
@@ -273,7 +271,7 @@ namespace BeltaRex
                                             mConstraint.List.Add(new ConstraintValue(s, sStateLabel));
                                         }
                                     }
-                                    Thread.CurrentThread.CurrentCulture = sOldCult;
+                                    Thread.CurrentThread.CurrentCulture = oldCulture;
                                 }
                             }
                         }
@@ -291,14 +289,14 @@ namespace BeltaRex
 			}
 			finally
 			{
-				Thread.CurrentThread.CurrentCulture = sOldCult;
+				Thread.CurrentThread.CurrentCulture = oldCulture;
 			}
 		}
 
 		/// <include file='cspud_doc.xml' path='blockspud/membertypes[@category="9"]/membertype[@membertype="class"]/class[@class="LookupColumn"]/method[position="6"]/doc/*' />
 		public object ValueToDisplayValue (object obj, DataRow dr)
 		{
-			System.Globalization.CultureInfo sOldCult;
+			System.Globalization.CultureInfo oldCulture;
 			string sFormattedNumber;
 			// Status rows show a fixed label instead of the stored value: unmatched input rows,
 			// and invertible output rows labelled by whether inversion is on.
@@ -326,7 +324,7 @@ namespace BeltaRex
 						// Invariant culture must be active while both sides are converted, because
 						// list values were written as invariant text in Initialize; every return
 						// path restores the old culture.
-						sOldCult = Thread.CurrentThread.CurrentCulture;
+						oldCulture = Thread.CurrentThread.CurrentCulture;
 						Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
 						foreach (ConstraintValue cv in mConstraint.List)
 						{
@@ -342,7 +340,7 @@ namespace BeltaRex
 									// "1.0" matches a list entry stored as "1".
 									if (Util.FuzzEqual(System.Convert.ToDouble(sFormattedNumber), System.Convert.ToDouble(cv.Value)))
 									{
-										Thread.CurrentThread.CurrentCulture = sOldCult;
+										Thread.CurrentThread.CurrentCulture = oldCulture;
 										return cv.DisplayName;
 									}
 								}
@@ -351,12 +349,12 @@ namespace BeltaRex
 							{
 								if (obj.Equals(cv.Value))
 								{
-									Thread.CurrentThread.CurrentCulture = sOldCult;
+									Thread.CurrentThread.CurrentCulture = oldCulture;
 									return cv.DisplayName;
 								}
 							}
 						}
-						Thread.CurrentThread.CurrentCulture = sOldCult;
+						Thread.CurrentThread.CurrentCulture = oldCulture;
 					}
 					// Measured values not in the list are still converted to the locale's display
 					// form; other types come back unchanged.

@@ -224,9 +224,9 @@ namespace BeltaRex
 			Brush ownBackBrush = null;
 			Brush ownForeBrush = null;
 			if (mbSelected) {
-				LookupGrid o = (LookupGrid)(DataGridTableStyle.DataGrid);
-				backBrush = ownBackBrush = new SolidBrush (o.SelectionBackColor);
-				foreBrush = ownForeBrush = new SolidBrush (o.SelectionForeColor);
+				LookupGrid dg = (LookupGrid)(DataGridTableStyle.DataGrid);
+				backBrush = ownBackBrush = new SolidBrush (dg.SelectionBackColor);
+				foreBrush = ownForeBrush = new SolidBrush (dg.SelectionForeColor);
 			} else {
 				DataView cs = (DataView)(source.List);
 				LookupGrid dg = (LookupGrid)(base.DataGridTableStyle.DataGrid);

@@ -391,7 +391,7 @@ namespace BeltaRex
             }
 
             // Now run the validation command on the LT
-            Array nullRefs = null;
+            Array failedIndexes = null;
             ArrayList table = new ArrayList();
             LookupColumnDescriptorCollection colDescCol = new LookupColumnDescriptorCollection();
 
@@ -399,7 +399,7 @@ namespace BeltaRex
             // column wide.
             SaveColumns(colDescCol, null/*colOrder*/, lc.ColumnName);
             SaveRows(table, colDescCol, null/*rowOrder*/);
-            bool bHasDuplicates = BlockLookupAction.DuplicateCellsInLookupColumn(table.ToArray(typeof(object)), colDescCol, 0, ref nullRefs);
+            bool bHasDuplicates = BlockLookupAction.DuplicateCellsInLookupColumn(table.ToArray(typeof(object)), colDescCol, 0, ref failedIndexes);
 
             return (bHasDuplicates);
         }
@@ -420,13 +420,13 @@ namespace BeltaRex
             }
 
             // Now run the validation command on the LT
-            Array nullRefs = null;
+            Array failedIndexes = null;
             ArrayList table = new ArrayList();
             LookupColumnDescriptorCollection colDescCol = new LookupColumnDescriptorCollection();
 
             SaveColumns(colDescCol, null/*colOrder*/, lc.ColumnName);
             SaveRows(table, colDescCol, null/*rowOrder*/);
-            bool bHasNulls = BlockLookupAction.NullsInInputColumns(table.ToArray(typeof(object)), colDescCol, ref nullRefs);
+            bool bHasNulls = BlockLookupAction.NullsInInputColumns(table.ToArray(typeof(object)), colDescCol, ref failedIndexes);
 
             if (!bHasNulls)
             {
@@ -455,13 +455,13 @@ namespace BeltaRex
                 return false;
 
             // Run the validation command on the LT
-            Array nullRefs = null;
+            Array failedIndexes = null;
             ArrayList table = new ArrayList();
             LookupColumnDescriptorCollection colDescCol = new LookupColumnDescriptorCollection();
 
             SaveColumns(colDescCol, false);
             SaveRows(table, colDescCol, null/*rowOrder*/);
-            bool bHasRanges = BlockLookupAction.NonSingletonRangeInInputColumns(table.ToArray(typeof(object)), colDescCol, ref nullRefs);
+            bool bHasRanges = BlockLookupAction.NonSingletonRangeInInputColumns(table.ToArray(typeof(object)), colDescCol, ref failedIndexes);
 
             return (bHasRanges);
         }
@@ -971,7 +971,7 @@ namespace BeltaRex
 
         public ValidationError Validate(out ArrayList failedObjs)
         {
-            Array stringArray = null;
+            Array failedIndexes = null;
             string strCanonical = null;
 
             failedObjs = null;
@@ -1059,23 +1059,23 @@ namespace BeltaRex
 
             SaveColumns(colDescCol, null);
             SaveRows(table, colDescCol, null);
-            if (BlockLookupAction.NullsInInputColumns(table.ToArray(typeof(object)), colDescCol, ref stringArray))
+            if (BlockLookupAction.NullsInInputColumns(table.ToArray(typeof(object)), colDescCol, ref failedIndexes))
             {
                 failedObjs = new ArrayList();
                 // The indexes returned count only Data rows and lookup columns, so they are mapped
                 // back through the lookup-index helpers.
-                failedObjs.Add(GetRowFromLookupIndex((int)stringArray.GetValue(0)));
-                failedObjs.Add(GetColumnFromLookupIndex((int)stringArray.GetValue(1)));
+                failedObjs.Add(GetRowFromLookupIndex((int)failedIndexes.GetValue(0)));
+                failedObjs.Add(GetColumnFromLookupIndex((int)failedIndexes.GetValue(1)));
 
                 return ValidationError.NullsInInputOrOutput;
             }
-            else if (BlockLookupAction.DuplicateRowsOverInputColumns(table.ToArray(typeof(object)), colDescCol, ref stringArray))
+            else if (BlockLookupAction.DuplicateRowsOverInputColumns(table.ToArray(typeof(object)), colDescCol, ref failedIndexes))
             {
                 // For duplicate rows the pair holds the two clashing rows rather than a row and a
                 // column.
                 failedObjs = new ArrayList();
-                failedObjs.Add(GetRowFromLookupIndex((int)stringArray.GetValue(0)));
-                failedObjs.Add(GetRowFromLookupIndex((int)stringArray.GetValue(1)));
+                failedObjs.Add(GetRowFromLookupIndex((int)failedIndexes.GetValue(0)));
+                failedObjs.Add(GetRowFromLookupIndex((int)failedIndexes.GetValue(1)));
 
                 verr = ValidationError.DuplicateRowsInInput;
             }

@@ -355,8 +355,8 @@ namespace BeltaRex
 		private bool Validate(bool bClosing, out ValidationError error)
 		{
 			// Validate datatable before closing
-			ArrayList row;
-			error = mLookupTable.Validate(out row);
+			ArrayList errorInfo;
+			error = mLookupTable.Validate(out errorInfo);
 			MessageBoxButtons buttons;
 			String msg = "";
 
@@ -373,7 +373,7 @@ namespace BeltaRex
 					TagLookupGrid grid;
 					// For null and invalid value errors the table returns the offending DataRow at
 					// index 0 and its TagLookupColumn at index 1.
-					TagLookupColumn column = (TagLookupColumn)row[1];
+					TagLookupColumn column = (TagLookupColumn)errorInfo[1];
 					
 					// The column's descriptor decides which grid gets the cell selection and
 					// focus.
@@ -386,14 +386,14 @@ namespace BeltaRex
 						grid = InputGrid;
 					}
 
-					grid.SetCurrentCell((DataRow)row[0], column);
+					grid.SetCurrentCell((DataRow)errorInfo[0], column);
 					grid.Focus();
 					break;
 
 				case ValidationError.DuplicateRowsInInput:
 					msg = Properties.BeltaRex.AuditErrorDuplicateRowsInInput;
 					// For duplicate rows the list holds only the DataRows involved.
-					DataRow[] rows = (DataRow[])row.ToArray(typeof(DataRow));
+					DataRow[] rows = (DataRow[])errorInfo.ToArray(typeof(DataRow));
 					InputGrid.SelectRows(rows);
 					InputGrid.Focus();
 					break;
@@ -420,8 +420,8 @@ namespace BeltaRex
 			{
 				// Button2 is the default, so for Yes/No pressing Enter answers No and keeps the
 				// dialog open.
-				DialogResult diare = MessageBox.Show(msg, HostApplicationServices.Current.Product, buttons, MessageBoxIcon.Warning,  MessageBoxDefaultButton.Button2);
-				if(diare == DialogResult.OK || diare == DialogResult.Yes)
+				DialogResult result = MessageBox.Show(msg, HostApplicationServices.Current.Product, buttons, MessageBoxIcon.Warning,  MessageBoxDefaultButton.Button2);
+				if(result == DialogResult.OK || result == DialogResult.Yes)
 				{
 					return true;
 				}

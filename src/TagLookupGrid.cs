@@ -810,7 +810,7 @@ namespace BeltaRex
 
         private System.Collections.ArrayList GetSelectedColumnIndices()
         {
-            System.Collections.ArrayList str = new ArrayList();
+            System.Collections.ArrayList indices = new ArrayList();
             if (this.TableStyles.Count >= 1)
             {
                 int nSize = this.TableStyles[0].GridColumnStyles.Count;
@@ -818,25 +818,25 @@ namespace BeltaRex
                 {
                     if (((TagLookupGridColumn)this.TableStyles[0].GridColumnStyles[i]).Selected)
                     {
-                        str.Add(i);
+                        indices.Add(i);
                     }
                 }
             }
-            return str;
+            return indices;
         }
 
         private System.Collections.ArrayList GetSelectedRowIndices()
         {
-            System.Collections.ArrayList str = new ArrayList();
+            System.Collections.ArrayList indices = new ArrayList();
             int nCount = ((DataView)((CurrencyManager)base.BindingContext[base.DataSource, base.DataMember]).List).Count;
             for (int i = 0; i < nCount; i++)
             {
                 if (this.IsSelected(i))
                 {
-                    str.Add(i);
+                    indices.Add(i);
                 }
             }
-            return str;
+            return indices;
         }
 
         private System.Collections.ArrayList GetSelectedRows()
@@ -1738,7 +1738,7 @@ namespace BeltaRex
         /// </summary>
         public void UpdateColumns()
         {
-            bool bHadRows = false;
+            bool bNewTableStyle = false;
             DataGridTableStyle ts = null;
             if (this.TableStyles.Count > 0)
             {
@@ -1748,7 +1748,7 @@ namespace BeltaRex
             {
                 this.TableStyles.Clear();
                 ts = this.CreateTableStyle();
-                bHadRows = true;
+                bNewTableStyle = true;
             }
             foreach (TagLookupColumn lc in this.mLookupTable.LookupColumns)
             {
@@ -1774,7 +1774,7 @@ namespace BeltaRex
             }
             // A table style binds its columns when it is added, so one in use is added again to
             // bind the new columns.
-            if (!bHadRows)
+            if (!bNewTableStyle)
             {
                 this.TableStyles.Remove(ts);
             }
