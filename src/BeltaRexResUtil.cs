@@ -2,7 +2,7 @@ namespace BeltaRex
 {
     public class BeltaRexResUtil
     {
-        //4.设置多语言
+        //设置多语言
         public static void InitCultureWithShortLanguageName(string sLang)
         {
             // Sets resource and formatting culture on the calling thread only.

@@ -128,10 +128,6 @@ namespace BeltaRex
 						return false;
 					nLastRow++;
 
-
-
-
-
                     // A move down needs a data or new row right below; special rows block it.
                     return IsDataRow(nLastRow) || IsNewRow(nLastRow);
 				}
@@ -701,11 +697,6 @@ namespace BeltaRex
 				return theCellTextWidth + nArbitraryAdjustment;
 			}
         }
-
-
-
-
-
 
         private DataRow GetRow(int nIndex)
         {

@@ -168,8 +168,6 @@ namespace BeltaRex
 			}
 		}
 
-
-
 		protected override object GetColumnValueAtRow (CurrencyManager source, int rowNum)
 		{
 			object vRet = null;

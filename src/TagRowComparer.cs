@@ -97,7 +97,7 @@ namespace BeltaRex
 		}
 
 
-		#region Private data*
+		#region Private data
 
 		private TagLookupTable mLookupTable;
 		private String msSortColumn;
