@@ -920,16 +920,17 @@ namespace BeltaRex
                         if (IsDataRow(dr) || IsNewRow(dr))
                             dr[ColumnName.RowWeight] = mnNextDataRowWeight++;
                     }
-
-                    mbUpdating = false;
                 }
             }
             catch (Exception exc)
             {
-                // A failed sort leaves the invertibility checks on, as they were before it.
-                mbUpdating = false;
                 System.Diagnostics.Debug.WriteLine(exc.Message);
                 throw;
+            }
+            finally
+            {
+                // The invertibility checks come back on, after a failed sort as well.
+                mbUpdating = false;
             }
         }
 

@@ -815,14 +815,11 @@ namespace BeltaRex
 					if (IsDataRow(row) || IsNewRow(row))
 						row[ColumnName.RowWeight] = mnNextDataRowWeight++;
 				}
-
-				mbUpdating = false;
 			}
-			catch (Exception)
+			finally
 			{
-				// a failed sort leaves the invertibility checks on, as they were before it
+				// the invertibility checks come back on, after a failed sort as well
 				mbUpdating = false;
-				throw;
 			}
 		}
 
