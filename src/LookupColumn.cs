@@ -238,7 +238,6 @@ namespace BeltaRex
                                     // culture so the stored strings use "." decimals whatever the
                                     // user's locale. The old culture is restored after the loop,
                                     // and below when the loop fails.
-                                    oldCulture = Thread.CurrentThread.CurrentCulture;
                                     Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
                                     foreach (object obj in mPropertyDesc.ValueSetValues)
                                     {
